@@ -5,7 +5,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using RennoVio.Views.Menu;
 using Newtonsoft.Json;
-using RennoVio.Views.ModalPages;
 using Acr.UserDialogs;
 
 namespace RennoVio.Views

@@ -1,5 +1,4 @@
 using RennoVio.Models;
-using RennoVio.ViewModels;
 using System;
 using System.Collections.Generic;
 using Xamarin.Forms;
