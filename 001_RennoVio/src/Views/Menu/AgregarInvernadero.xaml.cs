@@ -55,9 +55,10 @@ namespace RennoVio.Views.Menu
          base.OnAppearing();
          click = false;
          // Reloaded on every appearance so the duplicate-name check sees greenhouses saved
-         // elsewhere; requires the GROWER and Catalogo properties to exist, otherwise the indexer
-         // throws.
+         // elsewhere (the stored GROWER is a stale copy, so its entry in GROWERS is used); requires
+         // the GROWER, GROWERS and Catalogo properties to exist, otherwise the indexer throws.
          agricultor = JsonConvert.DeserializeObject<GrowerAbejorros>(Application.Current.Properties["GROWER"].ToString());
+         agricultor = JsonConvert.DeserializeObject<List<GrowerAbejorros>>(Application.Current.Properties["GROWERS"].ToString()).Find(X => X.Id == agricultor.Id);
          descripciontb.Text = "";
          metrostb.Text = "";
          listaproductos = JsonConvert.DeserializeObject<List<ProductosInvernaderoModel>>(Application.Current.Properties["Catalogo"].ToString());
