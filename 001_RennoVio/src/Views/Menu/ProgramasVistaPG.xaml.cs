@@ -49,11 +49,6 @@ namespace RennoVio.Views.Menu
 
             agricultor = JsonConvert.DeserializeObject<GrowerAbejorros>(Application.Current.Properties["GROWER"].ToString());
 
-            if (programas == null || programas.Count <= 0)
-            {
-                lbl_nohayinfo.IsVisible = true;
-                ListProgramas.IsVisible = false;
-            }
             ListProgramas.ItemsSource = programas;
         }
 

@@ -151,7 +151,8 @@ namespace RennoVio.Views.Menu
                             Porcentaje = polinizacion.Porcentaje,
                             Comentario = polinizacion.Comentario,
                             Offline = 1,
-                            Listadatospolinizacion = inv.DatosPolinizacion
+                            // DetalleHistorial walks this list to send or modify the capture.
+                            Listadatospolinizacion = inv.DatosPolinizacion ?? new List<DatosPolinizacion>()
                         };
 
                         if (await Conexion.CheckInternetConnection())
