@@ -1,0 +1,145 @@
+// Stand-in for the Android renderers' drawing: the screen is text. The shown page's title and
+// toolbar, each visible control (by x:Name or text), list rows with the texts of their cells,
+// and any popups on top.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using Lottie.Forms;
+using Rg.Plugins.Popup.Services;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+
+namespace AndroidDevice
+{
+    static class Screen
+    {
+        public static IEnumerable<string> Draw(Page page, bool modal)
+        {
+            if (page == null)
+                yield break;
+            var nav = page.Parent as NavigationPage;
+            var back = nav != null && nav.Navigation.NavigationStack.Count > 1 && NavigationPage.GetHasBackButton(page) ? "< " : "";
+            yield return $"=== {back}{(modal ? "modal " : "")}{(string.IsNullOrEmpty(page.Title) ? "" : page.Title + " ")}({page.GetType().Name}) ===";
+            if (page.ToolbarItems.Count > 0)
+                yield return "  toolbar: " + string.Join(" ", page.ToolbarItems.Select(t => "[" + (t.Text ?? (t.IconImageSource as FileImageSource)?.File) + "]"));
+            foreach (var line in Lines(page, "  "))
+                yield return line;
+            foreach (var popup in PopupNavigation.Instance.PopupStack)
+            {
+                yield return $"  --- popup ({popup.GetType().Name}) ---";
+                foreach (var line in Lines(popup, "    "))
+                    yield return line;
+            }
+        }
+
+        static IEnumerable<string> Lines(Element root, string indent)
+        {
+            foreach (var e in Walk(root, false))
+            {
+                var line = Describe(e);
+                if (line != null)
+                    yield return indent + line;
+                if (e is ListView list)
+                {
+                    var cells = Cells(list).ToList();
+                    yield return $"{indent}list{Name(list)}: {cells.Count} rows";
+                    foreach (var cell in cells)
+                        yield return indent + "  - " + string.Join(" | ", RowTexts(cell));
+                }
+            }
+        }
+
+        public static string Name(Element e) => string.IsNullOrEmpty(e.StyleId) ? "" : " " + e.StyleId;
+
+        static string Tap(Element e)
+        {
+            for (; e != null && !(e is Page); e = e.Parent)
+                if (e is View v && v.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
+                    return " (tap)";
+            return "";
+        }
+
+        static string Describe(Element e)
+        {
+            switch (e)
+            {
+                case Label l:
+                    return $"label{Name(l)}: {LabelText(l)}{Tap(l)}";
+                case Button b:
+                    return $"button{Name(b)}: {b.Text}{(b.IsEnabled ? "" : " (disabled)")}";
+                case Picker p:
+                    return $"picker{Name(p)}{(p.Title != null ? " (" + p.Title + ")" : "")}: " +
+                        string.Join(" | ", p.Items.Select((item, i) => i == p.SelectedIndex ? "*" + item + "*" : item));
+                case DatePicker d:
+                    return $"date{Name(d)}: {d.Date.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture)}";
+                case Switch s:
+                    return $"switch{Name(s)}: {(s.IsToggled ? "on" : "off")}";
+                case SearchBar sb:
+                    return $"search{Name(sb)}: \"{sb.Text}\"{(string.IsNullOrEmpty(sb.Placeholder) ? "" : " (" + sb.Placeholder + ")")}";
+                case InputView input:
+                    var text = input is Entry en && en.IsPassword ? new string('•', (input.Text ?? "").Length) : input.Text;
+                    return $"{(input is Editor ? "editor" : "entry")}{Name(input)}: \"{text}\"{(string.IsNullOrEmpty(input.Placeholder) ? "" : " (" + input.Placeholder + ")")}";
+                case Image i:
+                    return $"image{Name(i)}: {(i.Source as FileImageSource)?.File}{Tap(i)}";
+                case ActivityIndicator a when a.IsRunning:
+                    return $"busy{Name(a)}";
+                case AnimationView av when av.IsPlaying:
+                    return $"animation{Name(av)}: {av.Animation} playing";
+                default:
+                    return null;
+            }
+        }
+
+        static string LabelText(Label l) => l.Text ?? l.FormattedText?.ToString();
+
+        /// <summary>The visible elements under root in screen order; list rows' contents only when
+        /// rows is set.</summary>
+        public static IEnumerable<Element> Walk(Element root, bool rows)
+        {
+            if (root is VisualElement ve && !ve.IsVisible)
+                yield break;
+            yield return root;
+            IEnumerable<Element> children = root is ListView list
+                ? (rows ? Cells(list).Select(c => c is ViewCell vc ? (Element)vc.View : c) : Enumerable.Empty<Element>())
+                : ((IElementController)root).LogicalChildren;
+            foreach (var child in children.Where(c => c != null).ToList())
+                foreach (var e in Walk(child, rows))
+                    yield return e;
+        }
+
+        public static IEnumerable<Cell> Cells(ListView list)
+        {
+            var items = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
+            for (int i = 0; i < items.Count; i++)
+                yield return items[i];
+        }
+
+        public static IEnumerable<string> RowTexts(Cell cell)
+        {
+            switch (cell)
+            {
+                case TextCell t:
+                    return new[] { t.Text, t.Detail }.Where(s => !string.IsNullOrEmpty(s));
+                case ViewCell v when v.View != null:
+                    return Walk(v.View, true).Select(e => e is Label l ? LabelText(l) : (e as Button)?.Text).Where(s => !string.IsNullOrEmpty(s));
+                default:
+                    return Enumerable.Empty<string>();
+            }
+        }
+
+        /// <summary>What a person can read on a control, to find it by.</summary>
+        public static IEnumerable<string> Texts(Element e)
+        {
+            switch (e)
+            {
+                case Label l: return new[] { LabelText(l) };
+                case Button b: return new[] { b.Text };
+                case InputView i: return new[] { i.Text, i.Placeholder };
+                case Picker p: return new[] { p.Title, p.SelectedIndex >= 0 ? p.Items[p.SelectedIndex] : null };
+                case Image img: return new[] { (img.Source as FileImageSource)?.File };
+                default: return Enumerable.Empty<string>();
+            }
+        }
+    }
+}
