@@ -67,7 +67,7 @@ namespace AndroidDevice
                 case Label l:
                     return $"label{Name(l)}: {LabelText(l)}{Tap(l)}";
                 case Button b:
-                    return $"button{Name(b)}: {b.Text}{(b.IsEnabled ? "" : " (disabled)")}";
+                    return $"button{Name(b)}: {ButtonText(b)}{(b.IsEnabled ? "" : " (disabled)")}";
                 case Picker p:
                     return $"picker{Name(p)}{(p.Title != null ? " (" + p.Title + ")" : "")}: " +
                         string.Join(" | ", p.Items.Select((item, i) => i == p.SelectedIndex ? "*" + item + "*" : item));
@@ -92,6 +92,9 @@ namespace AndroidDevice
         }
 
         static string LabelText(Label l) => l.Text ?? l.FormattedText?.ToString();
+
+        /// <summary>A button's text, or the file of its image when it shows only an image.</summary>
+        static string ButtonText(Button b) => string.IsNullOrEmpty(b.Text) ? (b.ImageSource as FileImageSource)?.File : b.Text;
 
         /// <summary>The visible elements under root in screen order; list rows' contents only when
         /// rows is set.</summary>
@@ -122,7 +125,7 @@ namespace AndroidDevice
                 case TextCell t:
                     return new[] { t.Text, t.Detail }.Where(s => !string.IsNullOrEmpty(s));
                 case ViewCell v when v.View != null:
-                    return Walk(v.View, true).Select(e => e is Label l ? LabelText(l) : (e as Button)?.Text).Where(s => !string.IsNullOrEmpty(s));
+                    return Walk(v.View, true).Select(e => e is Label l ? LabelText(l) : e is Button b ? ButtonText(b) : null).Where(s => !string.IsNullOrEmpty(s));
                 default:
                     return Enumerable.Empty<string>();
             }
@@ -134,7 +137,7 @@ namespace AndroidDevice
             switch (e)
             {
                 case Label l: return new[] { LabelText(l) };
-                case Button b: return new[] { b.Text };
+                case Button b: return new[] { ButtonText(b) };
                 case InputView i: return new[] { i.Text, i.Placeholder };
                 case Picker p: return new[] { p.Title, p.SelectedIndex >= 0 ? p.Items[p.SelectedIndex] : null };
                 case Image img: return new[] { (img.Source as FileImageSource)?.File };

@@ -4,6 +4,7 @@
 //   show | tap <target> | type <target> = <text> | clear <target> | search <target>
 //   pick <target> = <item> | select [<list> =] <row text> | date <target> = yyyy-MM-dd
 //   toggle <target> | answer <button text> | back | wait <seconds> | quit | # comment
+// "<target> #n" names the n-th control that the target matches.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -38,7 +39,11 @@ namespace AndroidDevice
                 {
                     case "show": Draw(); return;
                     case "quit": leaving = true; return;
-                    case "wait": looper.RunFor(TimeSpan.FromSeconds(double.Parse(rest, CultureInfo.InvariantCulture))); return;
+                    case "wait":
+                        if (!double.TryParse(rest, NumberStyles.Float, CultureInfo.InvariantCulture, out var seconds))
+                            throw new Refused("wait takes seconds");
+                        looper.RunFor(TimeSpan.FromSeconds(seconds));
+                        return;
                     case "answer": Answer(rest); return;
                     case "back": Back(); return;
                 }
@@ -60,10 +65,6 @@ namespace AndroidDevice
             catch (Refused refused)
             {
                 Print("[device] " + refused.Message);
-            }
-            catch (FormatException)
-            {
-                Print("[device] cannot read: " + line);
             }
         }
 
@@ -104,13 +105,25 @@ namespace AndroidDevice
         /// the target.</summary>
         Element FindAny(string target, Func<Element, bool> wanted)
         {
+            var all = Screen.Walk(TouchRoot, true).Where(wanted).ToList();
             if (target.Length == 0)
-                return Screen.Walk(TouchRoot, true).FirstOrDefault(wanted) ?? throw new Refused("nothing to act on");
-            var all = Screen.Walk(TouchRoot, true).ToList();
-            return all.FirstOrDefault(e => wanted(e) && Same(e.StyleId, target))
-                ?? all.FirstOrDefault(e => wanted(e) && Screen.Texts(e).Any(t => Same(t, target)))
-                ?? all.FirstOrDefault(e => wanted(e) && Screen.Texts(e).Any(t => Has(t, target)))
-                ?? throw new Refused($"no control '{target}' on the screen");
+                return all.FirstOrDefault() ?? throw new Refused("nothing to act on");
+            // "<target> #2": the second control the target names.
+            int nth = 1, hash = target.LastIndexOf(" #");
+            if (hash > 0 && int.TryParse(target.Substring(hash + 2), out nth))
+                target = target.Substring(0, hash);
+            else
+                nth = 1;
+            foreach (var matches in new Func<Element, bool>[] {
+                e => Same(e.StyleId, target),
+                e => Screen.Texts(e).Any(t => Same(t, target)),
+                e => Screen.Texts(e).Any(t => Has(t, target)) })
+            {
+                var found = all.Where(matches).ToList();
+                if (found.Count >= nth)
+                    return found[nth - 1];
+            }
+            throw new Refused($"no control '{target}' on the screen");
         }
 
         T Find<T>(string target) where T : VisualElement
@@ -154,21 +167,32 @@ namespace AndroidDevice
             throw new Refused($"'{target}' does not respond to a tap");
         }
 
-        /// <summary>The keyboard: one character at a time. A numeric keypad has digits, the decimal
-        /// point and the minus sign; MaxLength stops the typing as on the phone.</summary>
-        static void Type(InputView input, string text)
+        /// <summary>The keyboard: one character at a time, the app settling after each. A numeric
+        /// keypad has digits, the decimal point and the minus sign (as Forms' Android keypad for
+        /// Keyboard.Numeric); MaxLength stops the typing, and so does a dialog opening.</summary>
+        void Type(InputView input, string text)
         {
             if (input.IsReadOnly)
                 throw new Refused("the field is read-only");
             bool numeric = input.Keyboard == Keyboard.Numeric;
-            foreach (char c in text)
+            for (int i = 0; i < text.Length; i++)
             {
+                char c = text[i];
                 var current = input.Text ?? "";
                 if (current.Length >= input.MaxLength)
                     break;
                 if (numeric && !(char.IsDigit(c) || (c == '.' && !current.Contains(".")) || (c == '-' && current.Length == 0)))
                     continue;
                 input.Text = current + c;
+                looper.RunUntilIdle(() => platform.Questions.Count, IdleTimeout);
+                if (looper.Crash != null)
+                    break;
+                if (platform.Questions.Count > 0)
+                {
+                    if (i < text.Length - 1)
+                        Print($"[device] a dialog opened: \"{text.Substring(i + 1)}\" not typed");
+                    break;
+                }
             }
         }
 
@@ -185,7 +209,8 @@ namespace AndroidDevice
 
         static void SetDate(DatePicker picker, string text)
         {
-            var date = DateTime.ParseExact(text, "yyyy-MM-dd", CultureInfo.InvariantCulture);
+            if (!DateTime.TryParseExact(text, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out var date))
+                throw new Refused("a date is yyyy-MM-dd");
             if (date < picker.MinimumDate || date > picker.MaximumDate)
                 throw new Refused("the date picker does not offer " + text);
             picker.Date = date;
