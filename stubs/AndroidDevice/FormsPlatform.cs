@@ -130,7 +130,7 @@ namespace AndroidDevice
                 using (var stream = File.OpenRead(path))
                     return Task.FromResult<IDictionary<string, object>>((Dictionary<string, object>)Serializer.ReadObject(stream));
             }
-            catch (Exception e) when (e is SerializationException || e is IOException)
+            catch (Exception e)
             {
                 Console.Error.WriteLine("Could not deserialize properties: " + e.Message);
                 return Task.FromResult<IDictionary<string, object>>(null);
