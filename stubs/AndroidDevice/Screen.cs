@@ -64,6 +64,8 @@ namespace AndroidDevice
         {
             switch (e)
             {
+                case Label l when string.IsNullOrEmpty(LabelText(l)) && string.IsNullOrEmpty(l.StyleId):
+                    return null;
                 case Label l:
                     return $"label{Name(l)}: {LabelText(l)}{Tap(l)}";
                 case Button b:

@@ -147,24 +147,23 @@ namespace AndroidDevice
                     return;
                 }
             }
-            var hit = FindAny(target, e => e is View);
-            for (var e = hit; e is View view; e = e.Parent)
-            {
-                if (!view.IsEnabled)
+            var view = Responder(FindAny(target, e => Responder(e) != null));
+            for (Element e = view; e is View v; e = e.Parent)
+                if (!v.IsEnabled)
                     throw new Refused($"'{target}' is disabled");
-                if (view is Button button)
-                {
-                    ((IButtonController)button).SendClicked();
-                    return;
-                }
-                var tap = view.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault();
-                if (tap != null)
-                {
-                    tap.SendTapped(view);
-                    return;
-                }
-            }
-            throw new Refused($"'{target}' does not respond to a tap");
+            if (view is Button button)
+                ((IButtonController)button).SendClicked();
+            else
+                view.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(view);
+        }
+
+        /// <summary>The button or tap-gesture view that takes a touch on e.</summary>
+        static View Responder(Element e)
+        {
+            for (; e is View view; e = e.Parent)
+                if (view is Button || view.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
+                    return view;
+            return null;
         }
 
         /// <summary>The keyboard: one character at a time, the app settling after each. A numeric
