@@ -51,14 +51,14 @@ namespace AndroidDevice
                     throw new Refused("a dialog is open: answer it or go back");
                 switch (verb)
                 {
-                    case "tap": Tap(target); break;
+                    case "tap": Tap(rest); break;
                     case "type": Type(Find<InputView>(target), value ?? ""); break;
-                    case "clear": Find<InputView>(target).Text = ""; break;
-                    case "search": ((ISearchBarController)Find<SearchBar>(target)).OnSearchButtonPressed(); break;
+                    case "clear": Find<InputView>(rest).Text = ""; break;
+                    case "search": ((ISearchBarController)Find<SearchBar>(rest)).OnSearchButtonPressed(); break;
                     case "pick": Pick(Find<Picker>(target), value ?? ""); break;
                     case "select": Select(value == null ? null : target, value ?? target); break;
                     case "date": SetDate(Find<DatePicker>(target), value ?? ""); break;
-                    case "toggle": var s = Find<Switch>(target); s.IsToggled = !s.IsToggled; break;
+                    case "toggle": var s = Find<Switch>(rest); s.IsToggled = !s.IsToggled; break;
                     default: throw new Refused("unknown command: " + verb);
                 }
             }
