@@ -19,9 +19,11 @@ namespace AndroidDevice
             if (page == null)
                 yield break;
             var nav = page.Parent as NavigationPage;
-            var back = nav != null && nav.Navigation.NavigationStack.Count > 1 && NavigationPage.GetHasBackButton(page) ? "< " : "";
-            yield return $"=== {back}{(modal ? "modal " : "")}{(string.IsNullOrEmpty(page.Title) ? "" : page.Title + " ")}({page.GetType().Name}) ===";
-            if (page.ToolbarItems.Count > 0)
+            bool bar = HasBar(page);
+            var back = bar && nav.Navigation.NavigationStack.Count > 1 && NavigationPage.GetHasBackButton(page) ? "< " : "";
+            var title = bar && !string.IsNullOrEmpty(page.Title) ? page.Title + " " : "";
+            yield return $"=== {back}{(modal ? "modal " : "")}{title}({page.GetType().Name}) ===";
+            if (bar && page.ToolbarItems.Count > 0)
                 yield return "  toolbar: " + string.Join(" ", page.ToolbarItems.Select(t => "[" + (t.Text ?? (t.IconImageSource as FileImageSource)?.File) + "]"));
             foreach (var line in Lines(page, "  "))
                 yield return line;
@@ -32,6 +34,10 @@ namespace AndroidDevice
                     yield return line;
             }
         }
+
+        /// <summary>Whether the page shows the navigation bar (back arrow, title, toolbar items):
+        /// in a NavigationPage that does not hide it.</summary>
+        public static bool HasBar(Page page) => page.Parent is NavigationPage && NavigationPage.GetHasNavigationBar(page);
 
         static IEnumerable<string> Lines(Element root, string indent)
         {

@@ -136,7 +136,7 @@ namespace AndroidDevice
 
         void Tap(string target)
         {
-            if (TopPopup == null)
+            if (TopPopup == null && Screen.HasBar(platform.Shown))
             {
                 var item = platform.Shown?.ToolbarItems.FirstOrDefault(t => Same(t.Text, target) || Same(t.StyleId, target));
                 if (item != null)
