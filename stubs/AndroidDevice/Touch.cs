@@ -167,8 +167,7 @@ namespace AndroidDevice
         }
 
         /// <summary>The keyboard: one character at a time, the app settling after each. A numeric
-        /// keypad has digits, the decimal point and the minus sign (as Forms' Android keypad for
-        /// Keyboard.Numeric); MaxLength stops the typing, and so does a dialog opening.</summary>
+        /// keypad (Keyboard.Numeric) takes digits only; MaxLength stops the typing, and so does a dialog opening.</summary>
         void Type(InputView input, string text)
         {
             if (input.IsReadOnly)
@@ -180,7 +179,7 @@ namespace AndroidDevice
                 var current = input.Text ?? "";
                 if (current.Length >= input.MaxLength)
                     break;
-                if (numeric && !(char.IsDigit(c) || (c == '.' && !current.Contains(".")) || (c == '-' && current.Length == 0)))
+                if (numeric && !char.IsDigit(c))
                     continue;
                 input.Text = current + c;
                 looper.RunUntilIdle(() => platform.Questions.Count, IdleTimeout);
