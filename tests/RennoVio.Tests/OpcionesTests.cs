@@ -139,10 +139,12 @@ namespace RennoVio.Tests
         }
 
         [Fact]
-        public void LogOutWithoutPendingDataReturnsToLoginAlsoAfterARestart()
+        public void OneGrowerUserCannotSwitchAndLogsOutToLoginAlsoAfterARestart()
         {
             var properties = Path.GetTempFileName();
-            var screen = AppRun.RunWith(properties, Admin.Concat(new[] { Opciones, "tap Cerrar Sesion", "answer Cancelar", "tap Cerrar Sesion", "answer Aceptar", "quit" }).ToArray());
+            var screen = AppRun.RunWith(properties, MenuTests.Login.Concat(new[] { Opciones, "tap Cerrar Sesion", "answer Cancelar", "tap Cerrar Sesion", "answer Aceptar", "quit" }).ToArray());
+            Assert.Contains("label Growerlbl: Agrícola Los Álamos", screen);
+            Assert.DoesNotContain("Cambiar de Agricola", screen);
             Assert.Equal(2, screen.Split("[action sheet] ¿Seguro quieres cerrar sesión?").Length - 1);
             Assert.Contains("(LoginPage)", After(screen, "answer Aceptar"));
             var restart = AppRun.RunWith(properties, "quit");
