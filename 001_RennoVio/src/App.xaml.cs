@@ -12,6 +12,8 @@ namespace RennoVio
             // Must run first so the XAML resources (card colours and label styles) exist before
             // any page is built.
             InitializeComponent();
+            // Payloads travel in HTTP headers, which take ASCII only.
+            Newtonsoft.Json.JsonConvert.DefaultSettings = () => new Newtonsoft.Json.JsonSerializerSettings { StringEscapeHandling = Newtonsoft.Json.StringEscapeHandling.EscapeNonAscii };
             // Platforms other than Android and iOS get no MainPage here.
             switch (Device.RuntimePlatform)
             {

@@ -15,7 +15,7 @@ namespace RennoVio.Models
     public static class Conexion
     {
         static HttpClient client = new HttpClient();
-        static Uri urlbase = new Uri("http://api.raldarix.example/");
+        static Uri urlbase = new Uri(Environment.GetEnvironmentVariable("RENNOVIO_API_URL") ?? "http://api.raldarix.example/");
 
         public async static Task<bool> CheckInternetConnection()
         {
@@ -50,8 +50,8 @@ namespace RennoVio.Models
         {
 
             HttpRequestMessage requestMessage = new HttpRequestMessage(HttpMethod.Get, urlbase + "UsuarioRaldarix");
-            requestMessage.Headers.Add("Pin", pin);
-            requestMessage.Headers.Add("Pass", password);
+            requestMessage.Headers.Add("Pin", System.Web.HttpUtility.HtmlEncode(pin));
+            requestMessage.Headers.Add("Pass", System.Web.HttpUtility.HtmlEncode(password));
 
             Productor productor = new Productor();
 
@@ -863,7 +863,7 @@ namespace RennoVio.Models
                 HttpRequestMessage request = new HttpRequestMessage();
                 request = new HttpRequestMessage(HttpMethod.Post, new Uri(urlbase + "ProductosInvernaderos"));
 
-                request.Headers.Add("nombreProducto", strNombreProducto);
+                request.Headers.Add("nombreProducto", System.Web.HttpUtility.HtmlEncode(strNombreProducto));
 
                 HttpResponseMessage response = await client.SendAsync(request);
                 if (!response.IsSuccessStatusCode)
