@@ -20,13 +20,12 @@ namespace ApiServer
             Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping,
         };
 
-        readonly object cerrojo = new();
         readonly TextWriter salida;
         WebApplication app;
 
         public string Url { get; }
         public string StateFile { get; }
-        /// <summary>The data being served. Lock on it while the server runs.</summary>
+        /// <summary>The data being served; requests lock it.</summary>
         public Estado Datos { get; private set; }
         /// <summary>Every e-mail written by POST /StatusPolinizacion, as text.</summary>
         public List<string> Correos { get; } = new();
@@ -126,7 +125,7 @@ namespace ApiServer
         void Ruta(string metodo, string ruta, Func<HttpContext, IResult> manejador) =>
             app.MapMethods(ruta, new[] { metodo }, (HttpContext c) =>
             {
-                lock (cerrojo)
+                lock (Datos)
                 {
                     try { return manejador(c); }
                     catch (JsonException e) { return Results.BadRequest(e.Message); }
