@@ -38,6 +38,8 @@ namespace RennoVio.Views.Menu
             // Both keys must already be in Application.Current.Properties, or the indexer throws.
             productor = Productor.FromJson(Application.Current.Properties["Productor"].ToString());
             agricultor = JsonConvert.DeserializeObject<GrowerAbejorros>(Application.Current.Properties["GROWER"].ToString());
+            // GROWER is the copy taken at login; the grower's current greenhouses and plans are in GROWERS.
+            agricultor = JsonConvert.DeserializeObject<List<GrowerAbejorros>>(Application.Current.Properties["GROWERS"].ToString()).Find(X => X.Id == agricultor.Id);
 
             invernaderospicker.ItemsSource = GetInvernaderos(agricultor.Invernaderos);
 
@@ -235,8 +237,8 @@ namespace RennoVio.Views.Menu
                 if (invernaderospicker.SelectedItem.ToString() != "Opcional")
                 {
                     int indexinv = agricultor.Invernaderos.FindIndex(X => X.Descripcion == invernaderospicker.SelectedItem.ToString());
-                    int propro = agricultor.Programas.FindIndex(X => X.IdInv == agricultor.Invernaderos[indexinv].Id);
-                    if (propro != -1 && agricultor.Programas[propro].NumSemana == semanasobjeto.SemanasMostrar[index].Numero)
+                    int propro = agricultor.Programas.FindIndex(X => X.IdInv == agricultor.Invernaderos[indexinv].Id && X.NumSemana == semanasobjeto.SemanasMostrar[index].Numero);
+                    if (propro != -1)
                     {
                         return true;
                     }
