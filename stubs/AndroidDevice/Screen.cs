@@ -127,10 +127,19 @@ namespace AndroidDevice
                 case TextCell t:
                     return new[] { t.Text, t.Detail }.Where(s => !string.IsNullOrEmpty(s));
                 case ViewCell v when v.View != null:
-                    return Walk(v.View, true).Select(e => e is Label l ? LabelText(l) : e is Button b ? ButtonText(b) : null).Where(s => !string.IsNullOrEmpty(s));
+                    return Walk(v.View, true).Select(e => e is Label l ? LabelText(l) : e is Button b ? ButtonText(b) : e is Image i && ShownByData(i, v.View) ? (i.Source as FileImageSource)?.File : null).Where(s => !string.IsNullOrEmpty(s));
                 default:
                     return Enumerable.Empty<string>();
             }
+        }
+
+        /// <summary>An image the row shows or hides by its data (a tick mark): a person reads it as part of the row.</summary>
+        static bool ShownByData(Element e, Element row)
+        {
+            for (; e != null && e != row.Parent; e = e.Parent)
+                if (e.IsSet(VisualElement.IsVisibleProperty))
+                    return true;
+            return false;
         }
 
         /// <summary>What a person can read on a control, to find it by.</summary>
