@@ -81,16 +81,22 @@ namespace RennoVio.Views.Menu
                 btnAsignar.IsVisible = true;
 
 
-                swadmin.IsToggled = Usuario.Administrador;
-                swsadmin.IsToggled = Usuario.SuperAdmin;
-                enombre.Text = Usuario.Nombre;
-                eMail.Text = Usuario.Mail;
-                eTel.Text = Usuario.Telefono;
-                ePin.Text = Usuario.Pin;
+                // The fields are filled on the first appearance only, so what was typed before
+                // opening the farm picker is still there on return.
+                if (start)
+                {
+                    start = false;
+                    swadmin.IsToggled = Usuario.Administrador;
+                    swsadmin.IsToggled = Usuario.SuperAdmin;
+                    enombre.Text = Usuario.Nombre;
+                    eMail.Text = Usuario.Mail;
+                    eTel.Text = Usuario.Telefono;
+                    ePin.Text = Usuario.Pin;
+                    ePass.Text = Usuario.Password;
+                }
                 // When editing, PIN and password can be changed only if the signed-in account is a
                 // super admin.
                 ePin.IsEnabled = productor.SuperAdmin;
-                ePass.Text = Usuario.Password;
                 ePass.IsEnabled = productor.SuperAdmin;
                 Title = "Editar Usuario";
                 AgregarBtn.Text = "Guardar";
