@@ -51,14 +51,14 @@ namespace AndroidDevice
                     throw new Refused("a dialog is open: answer it or go back");
                 switch (verb)
                 {
-                    case "tap": Tap(target); break;
+                    case "tap": Tap(rest); break;
                     case "type": Type(Find<InputView>(target), value ?? ""); break;
-                    case "clear": Find<InputView>(target).Text = ""; break;
-                    case "search": ((ISearchBarController)Find<SearchBar>(target)).OnSearchButtonPressed(); break;
+                    case "clear": Find<InputView>(rest).Text = ""; break;
+                    case "search": ((ISearchBarController)Find<SearchBar>(rest)).OnSearchButtonPressed(); break;
                     case "pick": Pick(Find<Picker>(target), value ?? ""); break;
                     case "select": Select(value == null ? null : target, value ?? target); break;
                     case "date": SetDate(Find<DatePicker>(target), value ?? ""); break;
-                    case "toggle": var s = Find<Switch>(target); s.IsToggled = !s.IsToggled; break;
+                    case "toggle": var s = Find<Switch>(rest); s.IsToggled = !s.IsToggled; break;
                     default: throw new Refused("unknown command: " + verb);
                 }
             }
@@ -136,7 +136,7 @@ namespace AndroidDevice
 
         void Tap(string target)
         {
-            if (TopPopup == null)
+            if (TopPopup == null && Screen.HasBar(platform.Shown))
             {
                 var item = platform.Shown?.ToolbarItems.FirstOrDefault(t => Same(t.Text, target) || Same(t.StyleId, target));
                 if (item != null)
@@ -167,8 +167,7 @@ namespace AndroidDevice
         }
 
         /// <summary>The keyboard: one character at a time, the app settling after each. A numeric
-        /// keypad has digits, the decimal point and the minus sign (as Forms' Android keypad for
-        /// Keyboard.Numeric); MaxLength stops the typing, and so does a dialog opening.</summary>
+        /// keypad (Keyboard.Numeric) takes digits only; MaxLength stops the typing, and so does a dialog opening.</summary>
         void Type(InputView input, string text)
         {
             if (input.IsReadOnly)
@@ -180,7 +179,7 @@ namespace AndroidDevice
                 var current = input.Text ?? "";
                 if (current.Length >= input.MaxLength)
                     break;
-                if (numeric && !(char.IsDigit(c) || (c == '.' && !current.Contains(".")) || (c == '-' && current.Length == 0)))
+                if (numeric && !char.IsDigit(c))
                     continue;
                 input.Text = current + c;
                 looper.RunUntilIdle(() => platform.Questions.Count, IdleTimeout);
