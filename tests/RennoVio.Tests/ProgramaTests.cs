@@ -24,7 +24,7 @@ namespace RennoVio.Tests
             Assert.Equal(total > 0 ? new[] { (w, total) } : new (int, int)[0], Filas(lista).Where(f => f.semana == w));
         }
 
-        /// <summary>The week rows of each "show" after a sort, as (week, hives).</summary>
+        /// <summary>The week rows printed, as (week, hives).</summary>
         static (int semana, int colmenas)[] Filas(string pantalla) =>
             Regex.Matches(pantalla, @"- Semana: (\d+) \| Colmenas Programadas: (\d+)").Select(m => (int.Parse(m.Groups[1].Value), int.Parse(m.Groups[2].Value))).ToArray();
 
