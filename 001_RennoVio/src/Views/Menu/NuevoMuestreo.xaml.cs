@@ -215,7 +215,9 @@ namespace RennoVio.Views.Menu
                     Nivel1.Focus();
                 }
             }
-            else
+            // Clearing the level below raises this handler again with an empty value; that is no
+            // entry and asks nothing.
+            else if (!string.IsNullOrEmpty(e.NewTextValue))
             {
                 DisplayAlert("Atención", "Introduce el tamaño de la muestra.", "Aceptar");
                 muestraEntry.Focus();
@@ -249,7 +251,7 @@ namespace RennoVio.Views.Menu
                     Nivel2.Focus();
                 }
             }
-            else
+            else if (!string.IsNullOrEmpty(e.NewTextValue))
             {
                 DisplayAlert("Atención", "Introduce el tamaño de la muestra.", "Aceptar");
                 muestraEntry.Focus();
@@ -281,7 +283,7 @@ namespace RennoVio.Views.Menu
                     Nivel3.Focus();
                 }
             }
-            else
+            else if (!string.IsNullOrEmpty(e.NewTextValue))
             {
                 DisplayAlert("Atención", "Introduce el tamaño de la muestra.", "Aceptar");
                 muestraEntry.Focus();

@@ -69,10 +69,8 @@ namespace RennoVio.Views.Menu
                 Application.Current.Properties["invernaderosaux"]= JsonConvert.SerializeObject(agricultores[index].Invernaderos);
                 Application.Current.SavePropertiesAsync();
 
-                // Newest first by ordinal comparison of the date strings, which is only
-                // chronological if FechaUltimoMuestreo is stored in a sortable, fixed-width form
-                // such as year-month-day.
-                agricultores[index].Invernaderos.Sort((a, b) => string.Compare(b.FechaUltimoMuestreo, a.FechaUltimoMuestreo, StringComparison.Ordinal));
+                // Newest last sampling first; greenhouses without samplings go last.
+                agricultores[index].Invernaderos.Sort((a, b) => FechaUltimo(b).CompareTo(FechaUltimo(a)));
                 ListPolinizaciones.ItemsSource = agricultores[index].Invernaderos;
 
                 // Reset on every appearance so that returning from a pushed page re-enables the
@@ -202,7 +200,7 @@ namespace RennoVio.Views.Menu
 
             if (ordertype == 2)
             {
-                sorted.Sort((a, b) => string.Compare(b.FechaUltimoMuestreo, a.FechaUltimoMuestreo, StringComparison.Ordinal));
+                sorted.Sort((a, b) => FechaUltimo(b).CompareTo(FechaUltimo(a)));
                 message += " Último Muestreo.";
                 ordertype = 0;
             }
@@ -210,6 +208,11 @@ namespace RennoVio.Views.Menu
             ++ordertype;
             DependencyService.Get<IMessage>().ShortAlert(message);
             ListPolinizaciones.ItemsSource = sorted;
+        }
+
+        static DateTime FechaUltimo(Invernadero invernadero)
+        {
+            return invernadero.Polinizaciones?.Count > 0 ? invernadero.Polinizaciones.Max(X => X.Fecha_Creacion) : DateTime.MinValue;
         }
 
         async void Toolbarsend_Clicked(object sender, EventArgs e)
