@@ -14,6 +14,7 @@ namespace ApiServer
 
         public int NuevoId() => ++UltimoId;
 
+        [System.Text.Json.Serialization.JsonIgnore]
         public IEnumerable<Invernadero> Invernaderos => Growers.SelectMany(g => g.Invernaderos);
 
         public Invernadero Invernadero(long id) => Invernaderos.FirstOrDefault(i => i.Id == id);
