@@ -388,9 +388,11 @@ namespace ApiServer
         IResult GuardarPedido(HttpContext c, bool editar)
         {
             var p = Leer<Pedido>(H(c, "Pedido"));
-            // The app may send an introduction with its greenhouse instead of a grower.
+            // The app sends an introduction: with its greenhouse, or with the grower, or (a plain user,
+            // who has one grower) with the user's own Id.
             var inv = Datos.Invernadero(p.IdInv);
-            var g = inv != null ? GrowerDe(inv) : GrowerDe(p.IdGrower);
+            var g = inv != null ? GrowerDe(inv)
+                : GrowerDe(p.IdGrower) ?? GrowerDe(Datos.Usuarios.FirstOrDefault(u => u.Id == p.IdGrower)?.IdGrowers.FirstOrDefault() ?? 0);
             if (g == null) return Results.NotFound();
             if (Semana.DeId(p.IdSemana) == null) return Results.BadRequest();
             var previa = editar ? Datos.Growers.SelectMany(x => x.Pedidos).FirstOrDefault(x => x.Id == p.Id) : null;
