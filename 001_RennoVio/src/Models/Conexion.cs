@@ -435,15 +435,14 @@ namespace RennoVio.Models
 
         public async static Task<bool> ActualizarCapturas(string json, long idproductor)
         {
+            HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, new Uri(urlbase + "SyncAbejorro"));
+
+            request.Headers.Add("Polinizaciones", json);
+
+            HttpResponseMessage response = await client.SendAsync(request);
+
             try
             {
-                HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, new Uri(urlbase + "SyncAbejorro"));
-
-                request.Headers.Add("Polinizaciones", json);
-
-                HttpResponseMessage response = await client.SendAsync(request);
-                if (!response.IsSuccessStatusCode)
-                    return false;
 
                 var content = response.Content.ReadAsStringAsync().Result;
 
