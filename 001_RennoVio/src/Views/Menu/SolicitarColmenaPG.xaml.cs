@@ -85,16 +85,10 @@ namespace RennoVio.Views.Menu
                         Intro.NumColmenas = cantidad;
                         Intro.Comentario = comentariostb.Text;
 
-                        var esadmin = Convert.ToBoolean(Application.Current.Properties["EsAdmin"]);
-
-                        if (!esadmin)
-                        {
-                            Intro.IdGrower = (int)productor.Id;
-                        }
-                        else
-                        {
-                            Intro.IdGrower = (int)agricultor.Id;
-                        }
+                        // The order belongs to the selected grower, whose Pedidos ColmenasSolicitadasPG
+                        // lists. SolicitudColmenas sends the user's Id for non-admins, which works there
+                        // only because its greenhouse (IdInv) names the grower; this form has none.
+                        Intro.IdGrower = (int)agricultor.Id;
 
                         Intro.IdSemana = GetIdSemana(semanapicker.SelectedItem?.ToString());
                         if (Intro.IdSemana == 0 && editar)
