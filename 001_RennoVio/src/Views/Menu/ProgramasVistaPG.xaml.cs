@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Newtonsoft.Json;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using RennoVio.Models;
@@ -11,7 +10,6 @@ namespace RennoVio.Views.Menu
     public partial class ProgramasVistaPG : ContentPage
     {
         List<ProgramaTentativo> programas = new List<ProgramaTentativo>();
-        GrowerAbejorros agricultor = new GrowerAbejorros();
         private bool click;
 
         /// <summary>
@@ -31,24 +29,6 @@ namespace RennoVio.Views.Menu
         {
             base.OnAppearing();
             click = false;
-            ToolbarItems.Clear();
-            if (Device.RuntimePlatform == "Android")
-            {
-                ToolbarItem tool = new ToolbarItem { Text = "Agregar", Icon = "add.png" };
-                tool.Clicked += Toolbar_Clicked;
-                ToolbarItems.Add(tool);
-
-                // Same as ProgramaTentativoPG: the toolbar item replaces the bottom add panel and
-                // its 80-high row; the count check keeps a second appearance from removing the list row.
-                gridsillo.Children.Remove(stacknuevo);
-                if (gridsillo.RowDefinitions.Count == 2)
-                {
-                    gridsillo.RowDefinitions.RemoveAt(gridsillo.RowDefinitions.Count - 1);
-                }
-            }
-
-            agricultor = JsonConvert.DeserializeObject<GrowerAbejorros>(Application.Current.Properties["GROWER"].ToString());
-
             ListProgramas.ItemsSource = programas;
         }
 
@@ -67,41 +47,6 @@ namespace RennoVio.Views.Menu
                     Navigation.PushAsync(new AgregarProgramaPG(programas, item));
                 }
                 else { click = !click; }
-            }
-        }
-
-        async void Agregar_Tapped(object sender, EventArgs e)
-        {
-            await NuevoPrograma();
-        }
-
-        async void Toolbar_Clicked(object sender, EventArgs e)
-        {
-            await NuevoPrograma();
-        }
-
-        async System.Threading.Tasks.Task NuevoPrograma()
-        {
-            if (!click)
-            {
-                click = !click;
-                if (await Conexion.CheckInternetConnection())
-                {
-                    if (agricultor.Invernaderos != null)
-                    {
-                        await Navigation.PushAsync(new AgregarProgramaPG(programas, null));
-                        return;
-                    }
-                    else
-                    {
-                        await DisplayAlert("Advertencia", "Debes tener por lo menos un invernadero para realizar esta acción.", "Aceptar");
-                    }
-                }
-                else
-                {
-                    await DisplayAlert("Advertencia", "No tienes conexión a internet", "Aceptar");
-                }
-                click = !click;
             }
         }
     }
