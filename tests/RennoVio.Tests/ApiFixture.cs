@@ -47,6 +47,10 @@ namespace RennoVio.Tests
             Start();
         }
 
-        public void Dispose() => Stop();
+        public void Dispose()
+        {
+            Stop();
+            Directory.Delete(Path.GetDirectoryName(stateFile), true);
+        }
     }
 }
