@@ -24,10 +24,6 @@ namespace RennoVio.Views.Menu
         private Productor productor = new Productor();
         private GrowerAbejorros agricultor = new GrowerAbejorros();
         private List<GrowerAbejorros> agricultores = new List<GrowerAbejorros>();
-        /// <summary>
-        /// Level id of the picker item, 1 for "Nivel 1", as in DetalleHistorial.
-        /// </summary>
-        private long iddedatopolinizacion = 1;
         private bool poliesnull;
         private bool click;
 
@@ -80,24 +76,6 @@ namespace RennoVio.Views.Menu
             click = false;
         }
 
-        private void Handle_SelectedIndexChanged(object sender, EventArgs e)
-        {
-            switch ((sender as Picker).SelectedItem.ToString())
-            {
-                case "Nivel 1":
-                    iddedatopolinizacion = 1;
-                    break;
-                case "Nivel 2":
-                    iddedatopolinizacion = 2;
-                    break;
-                case "Nivel 3":
-                    iddedatopolinizacion = 3;
-                    break;
-                default:
-                    break;
-            }
-        }
-
         async void Guardar_Tapped(object sender, EventArgs e)
         {
             if (!click)
@@ -112,6 +90,8 @@ namespace RennoVio.Views.Menu
 
                         // The level data come from the greenhouse; an unknown level keeps an empty
                         // entry, as in DetalleHistorial.
+                        // The picker's items are "Nivel 1" to "Nivel 3", so the level id is its index + 1.
+                        long iddedatopolinizacion = pickerdatopoli.SelectedIndex + 1;
                         DatosPolinizacion datopoli = new DatosPolinizacion();
                         if (inv.DatosPolinizacion != null)
                         {
