@@ -49,21 +49,20 @@ namespace RennoVio.Tests
         }
 
         [Fact]
-        public void SuperAdminAddsACatalogueProductSeenAfterTheNextLogin()
+        public void SuperAdminAddsACatalogueProductListedAsSoonAsItsPageCloses()
         {
             var alta = AppRun.Run(Login("1111", "admin1", "tap lbl5", "type barraBuscar = PEP", "show", "clear barraBuscar",
                 "tap Nuevo Producto", "tap Guardar", "answer Aceptar", "type txtProducto = Tomate", "tap Guardar", "answer Aceptar",
-                "clear txtProducto", "type txtProducto = Calabacín", "tap Guardar", "answer Aceptar"));
+                "clear txtProducto", "type txtProducto = Calabacín", "tap Guardar", "answer Aceptar", "show"));
             Assert.Contains("list ListaProductos: 1 rows\n    - Pepino | Descripción", Despues(alta, "type barraBuscar = PEP"));
             Assert.Contains("[alert] Advertencia: El nombre es obligatorio.", alta);
             Assert.Contains("[alert] Advertencia: Ha ocurrido un error, favor de intentar más tarde.", alta);
             Assert.Contains("[alert] Aviso: Producto agregado exitosamente", alta);
             Assert.Single(api.Datos.Catalogo, p => p.Nombre == "Calabacín");
-            Assert.DoesNotContain("Calabacín |", alta);
-
-            var siguiente = AppRun.Run(Login("1111", "admin1", "tap lbl5"));
-            Assert.Contains("list ListaProductos: 9 rows", siguiente);
-            Assert.Contains("- Calabacín | Descripción", siguiente);
+            var lista = Despues(alta, "show");
+            Assert.Contains("(ProductosPG)", lista);
+            Assert.Contains("list ListaProductos: 9 rows", lista);
+            Assert.Contains("- Calabacín | Descripción", lista);
         }
     }
 }

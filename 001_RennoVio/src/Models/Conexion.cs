@@ -870,6 +870,8 @@ namespace RennoVio.Models
                     return false;
                 var content = response.Content.ReadAsStringAsync().Result;
 
+                Application.Current.Properties["Catalogo"] = await GetCatalogo();
+                await Application.Current.SavePropertiesAsync();
                 return true;
             }
             catch (Exception){ return false; }

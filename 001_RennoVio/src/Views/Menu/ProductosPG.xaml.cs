@@ -30,9 +30,9 @@ namespace RennoVio.Views.Menu
         protected override void OnAppearing()
         {
             base.OnAppearing();
-            // Reloaded on every appearance from the catalogue stored at login, so a product added on
-            // the pushed NuevoProducto page shows only after the next login. The indexer throws
-            // KeyNotFoundException if "Catalogo" was never stored; a stored "null" string gives a null list.
+            // Reloaded on every appearance, so a product added on the pushed NuevoProducto page
+            // shows when returning here. The indexer throws KeyNotFoundException if "Catalogo" was
+            // never stored; a stored "null" string gives a null list.
             productoslista = Newtonsoft.Json.JsonConvert.DeserializeObject<List<ProductosInvernaderoModel>>(Application.Current.Properties["Catalogo"].ToString());
             // The null-conditional covers a null deserialization: null > 0 is false, so the
             // empty-state label shows.
