@@ -12,7 +12,7 @@ namespace Acr.UserDialogs
         /// <summary>Shows a loading message until the returned object is disposed.</summary>
         IDisposable Loading(string title = null, Action onCancel = null, string cancelText = null, bool show = true, MaskType? maskType = null);
 
-        IDisposable Toast(string title, TimeSpan? dismissTimer = null);
+        IDisposable Toast(string title);
     }
 
     public static class UserDialogs

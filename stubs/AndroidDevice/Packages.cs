@@ -22,7 +22,7 @@ namespace AndroidDevice
             return new Closer();
         }
 
-        public IDisposable Toast(string title, TimeSpan? dismissTimer = null)
+        public IDisposable Toast(string title)
         {
             phone.Print("[toast] " + title);
             return new Closer();

@@ -1,6 +1,6 @@
 // Stand-in for RennoVio's REST back end (the app's http://api.raldarix.example/, reached through
 // 001_RennoVio/src/Models/Conexion.cs). It serves every endpoint Conexion calls, on 127.0.0.1,
-// following /work/shared/API.md: payloads arrive in request headers, every write changes the
+// as the README's "Back end" section describes: payloads arrive in request headers, every write changes the
 // data kept in a state file (first seeded from seed.json beside this program), and e-mail is
 // written to the output instead of being sent.
 using System.Net;
@@ -388,11 +388,9 @@ namespace ApiServer
         IResult GuardarPedido(HttpContext c, bool editar)
         {
             var p = Leer<Pedido>(H(c, "Pedido"));
-            // The app sends an introduction: with its greenhouse, or with the grower, or (a plain user,
-            // who has one grower) with the user's own Id.
+            // The app sends an introduction: with its greenhouse, or with the grower.
             var inv = Datos.Invernadero(p.IdInv);
-            var g = inv != null ? GrowerDe(inv)
-                : GrowerDe(p.IdGrower) ?? GrowerDe(Datos.Usuarios.FirstOrDefault(u => u.Id == p.IdGrower)?.IdGrowers.FirstOrDefault() ?? 0);
+            var g = inv != null ? GrowerDe(inv) : GrowerDe(p.IdGrower);
             if (g == null) return Results.NotFound();
             if (Semana.DeId(p.IdSemana) == null) return Results.BadRequest();
             var previa = editar ? Datos.Growers.SelectMany(x => x.Pedidos).FirstOrDefault(x => x.Id == p.Id) : null;

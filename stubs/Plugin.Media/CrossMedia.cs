@@ -15,7 +15,7 @@ namespace Plugin.Media.Abstractions
         Task<MediaFile> PickPhotoAsync();
     }
 
-    public class MediaFile : IDisposable
+    public class MediaFile
     {
         readonly Func<Stream> streamGetter;
 
@@ -28,8 +28,6 @@ namespace Plugin.Media.Abstractions
         public string Path { get; }
 
         public Stream GetStream() => streamGetter();
-
-        public void Dispose() { }
     }
 }
 

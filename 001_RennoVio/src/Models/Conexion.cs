@@ -50,7 +50,7 @@ namespace RennoVio.Models
         {
 
             HttpRequestMessage requestMessage = new HttpRequestMessage(HttpMethod.Get, urlbase + "UsuarioRaldarix");
-            requestMessage.Headers.Add("Pin", System.Web.HttpUtility.HtmlEncode(pin));
+            requestMessage.Headers.Add("Pin", pin);
             requestMessage.Headers.Add("Pass", System.Web.HttpUtility.HtmlEncode(password));
 
             Productor productor = new Productor();

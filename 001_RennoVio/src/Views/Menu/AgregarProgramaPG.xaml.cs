@@ -35,10 +35,11 @@ namespace RennoVio.Views.Menu
         {
             base.OnAppearing();
             click = false;
-            // Both keys must already be in Application.Current.Properties, or the indexer throws.
+            // The Productor, GROWER and GROWERS keys must already be in Application.Current.Properties,
+            // or the indexer throws (GROWER is the copy taken at login; the grower's current
+            // greenhouses and plans are in GROWERS).
             productor = Productor.FromJson(Application.Current.Properties["Productor"].ToString());
             agricultor = JsonConvert.DeserializeObject<GrowerAbejorros>(Application.Current.Properties["GROWER"].ToString());
-            // GROWER is the copy taken at login; the grower's current greenhouses and plans are in GROWERS.
             agricultor = JsonConvert.DeserializeObject<List<GrowerAbejorros>>(Application.Current.Properties["GROWERS"].ToString()).Find(X => X.Id == agricultor.Id);
 
             invernaderospicker.ItemsSource = GetInvernaderos(agricultor.Invernaderos);

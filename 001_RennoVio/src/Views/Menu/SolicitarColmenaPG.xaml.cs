@@ -63,7 +63,6 @@ namespace RennoVio.Views.Menu
             if (editar)
             {
                 // The order's label has the same format as the week labels (SemanasModel.SemanaMostrar).
-                // A week no longer offered selects nothing, and the order then keeps its own week.
                 semanapicker.SelectedItem = pedido.SemanaParaMostrar;
             }
         }
@@ -90,11 +89,7 @@ namespace RennoVio.Views.Menu
                         // only because its greenhouse (IdInv) names the grower; this form has none.
                         Intro.IdGrower = (int)agricultor.Id;
 
-                        Intro.IdSemana = GetIdSemana(semanapicker.SelectedItem?.ToString());
-                        if (Intro.IdSemana == 0 && editar)
-                        {
-                            Intro.IdSemana = pedido.IdSemana;
-                        }
+                        Intro.IdSemana = GetIdSemana(semanapicker.SelectedItem.ToString());
 
                         bool Mandado = false;
                         using (UserDialogs.Instance.Loading("Guardando"))
