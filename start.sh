@@ -28,7 +28,11 @@ server_start() {
 }
 
 server_stop() {
-    if running; then kill "$(cat "$PID")"; echo "back end stopped"; fi
+    if running; then
+        kill "$(cat "$PID")"
+        while running; do sleep 0.1; done   # gone, so the app finds no connection from now on
+        echo "back end stopped"
+    fi
     rm -f "$PID"
 }
 
