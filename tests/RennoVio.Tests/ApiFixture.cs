@@ -39,6 +39,9 @@ namespace RennoVio.Tests
         /// <summary>The back end goes away: the app finds no connection.</summary>
         public void Stop() => Server.StopAsync().GetAwaiter().GetResult();
 
+        /// <summary>A new Application.Properties file in the fixture's temporary folder, removed with it.</summary>
+        public string PropertiesFile() => Path.Combine(Path.GetDirectoryName(stateFile), Guid.NewGuid().ToString("N") + ".xml");
+
         /// <summary>Restarts from the seed, for a test that needs untouched data.</summary>
         public void Reset()
         {

@@ -43,7 +43,7 @@ namespace RennoVio.Tests
         [Fact]
         public void OfflineAddEditAndDeleteAreQueuedAndReachTheBackEndOnSync()
         {
-            var properties = Path.GetTempFileName();
+            var properties = api.PropertiesFile();
             try
             {
                 AppRun.RunWith(properties, Login.Append("quit").ToArray());

@@ -32,10 +32,6 @@ namespace RennoVio.Tests
             Assert.DoesNotContain("lbl6", menu);
         }
 
-        [Fact]
-        public void PasswordWithAnAccentLogsIn() =>
-            Assert.Contains("=== (MenuPG)", AppRun.Run(Login("3333", "montaña3")));
-
         [Theory]
         [InlineData("1111", "admin2", "Usuario o contraseña incorrectos")]
         [InlineData("1111", "", "Ingresa tu contraseña")]
@@ -62,8 +58,8 @@ namespace RennoVio.Tests
         [Fact]
         public void StillLoggedInRestartsIntoTheMenu()
         {
-            var properties = System.IO.Path.GetTempFileName();
-            AppRun.RunWith(properties, Login("2222", "user2"));
+            var properties = api.PropertiesFile();
+            AppRun.RunWith(properties, Login("3333", "montaña3"));
             var restart = AppRun.RunWith(properties, "quit");
             Assert.Contains("titleMenu: Agrícola Los Álamos", restart);
             Assert.DoesNotContain("(LoginPage)", restart);

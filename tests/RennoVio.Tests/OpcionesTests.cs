@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using Xunit;
 
@@ -14,6 +13,7 @@ namespace RennoVio.Tests
 
         const string Opciones = "tap options_01.png";
         static readonly string[] Admin = { "type PinTxt = 1111", "type PasswordTxt = admin1", "tap btnLogin" };
+        static readonly string[] Login = { "type PinTxt = 2222", "type PasswordTxt = user2", "tap btnLogin" };
 
         /// <summary>Logs in as the super admin and runs the lines from the menu.</summary>
         static string Run(params string[] lines) => AppRun.Run(Admin.Concat(lines).Append("quit").ToArray());
@@ -141,8 +141,8 @@ namespace RennoVio.Tests
         [Fact]
         public void OneGrowerUserCannotSwitchAndLogsOutToLoginAlsoAfterARestart()
         {
-            var properties = Path.GetTempFileName();
-            var screen = AppRun.RunWith(properties, MenuTests.Login.Concat(new[] { Opciones, "tap Cerrar Sesion", "answer Cancelar", "tap Cerrar Sesion", "answer Aceptar", "quit" }).ToArray());
+            var properties = api.PropertiesFile();
+            var screen = AppRun.RunWith(properties, Login.Concat(new[] { Opciones, "tap Cerrar Sesion", "answer Cancelar", "tap Cerrar Sesion", "answer Aceptar", "quit" }).ToArray());
             Assert.Contains("label Growerlbl: Agrícola Los Álamos", screen);
             Assert.DoesNotContain("Cambiar de Agricola", screen);
             Assert.Equal(2, screen.Split("[action sheet] ¿Seguro quieres cerrar sesión?").Length - 1);
@@ -170,7 +170,7 @@ namespace RennoVio.Tests
         [Fact]
         public void WithTheBackEndStoppedEachActionSaysThereIsNoConnection()
         {
-            var properties = Path.GetTempFileName();
+            var properties = api.PropertiesFile();
             AppRun.RunWith(properties, Admin.Append("quit").ToArray());
             api.Stop();
             string screen;

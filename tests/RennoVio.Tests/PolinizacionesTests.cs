@@ -109,7 +109,7 @@ namespace RennoVio.Tests
         [Fact]
         public void OfflineSamplingIsKeptEditedAndSentOnceOnSync()
         {
-            var properties = Path.GetTempFileName();
+            var properties = api.PropertiesFile();
             try
             {
                 AppRun.RunWith(properties, Login.Append("quit").ToArray());

@@ -1,4 +1,3 @@
-using System.IO;
 using System.Linq;
 using ApiServer;
 using Xunit;
@@ -18,7 +17,7 @@ namespace RennoVio.Tests
         [Fact]
         public void CompatibleProductsSearchRefreshAndDetail()
         {
-            var props = Path.GetTempFileName();
+            var props = api.PropertiesFile();
             AppRun.RunWith(props, Login("2222", "user2"));
             api.Datos.Productos.Add(new ProductoCompatible { Id = 900, Nombre_Comercial = "Kumulus DF", Ingrediente_Activo = "Azufre elemental",
                 Tipo = "Fungicida", Medida_Seguridad = "Ventilar 2 horas.", intervaloSeguridad = "12 horas" });
@@ -35,7 +34,7 @@ namespace RennoVio.Tests
         [Fact]
         public void SearchWithoutConnectionShowsNoInformation()
         {
-            var props = Path.GetTempFileName();
+            var props = api.PropertiesFile();
             AppRun.RunWith(props, Login("2222", "user2"));
             api.Stop();
             try

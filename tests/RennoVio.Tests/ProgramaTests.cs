@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -31,7 +30,7 @@ namespace RennoVio.Tests
         [Fact]
         public void PlansByWeekSortAddOpenEditAndDelete()
         {
-            var props = Path.GetTempFileName();
+            var props = api.PropertiesFile();
             var alta = AppRun.RunWith(props, Login.Concat(new[] {
                 "tap Agregar", "tap Guardar", "answer Aceptar", "type cantidadtb = 0", "tap Guardar", "answer Aceptar",
                 "clear cantidadtb", "type cantidadtb = 5", "pick invernaderospicker = Nave 2", "type comentariostb = Envío temprano",
@@ -83,7 +82,7 @@ namespace RennoVio.Tests
         [Fact]
         public void AddingWithoutConnectionIsRefused()
         {
-            var props = Path.GetTempFileName();
+            var props = api.PropertiesFile();
             AppRun.RunWith(props, "type PinTxt = 2222", "type PasswordTxt = user2", "tap btnLogin", "quit");
             api.Stop();
             try
