@@ -1,4 +1,3 @@
-using System.IO;
 using System.Linq;
 using Xunit;
 using static RennoVio.Tests.PolinizacionesTests;
@@ -44,32 +43,28 @@ namespace RennoVio.Tests
         public void OfflineAddEditAndDeleteAreQueuedAndReachTheBackEndOnSync()
         {
             var properties = api.PropertiesFile();
+            AppRun.RunWith(properties, Login.Append("quit").ToArray());
+            api.Stop();
+            string offline;
             try
             {
-                AppRun.RunWith(properties, Login.Append("quit").ToArray());
-                api.Stop();
-                string offline;
-                try
-                {
-                    offline = AppRun.RunWith(properties, "tap Polinizaciones", "select Nave 3", "tap Colmenas", "tap Nueva Introducción",
-                        "date datepicker = 2026-04-20", "type cantidadtb = 3", "type comentariostb = Introducción junto al túnel",
-                        "tap Guardar", "answer Aceptar", "tap Colmenas", "select Cantidad: 3", "clear cantidadtb", "type cantidadtb = 4",
-                        "tap Guardar", "answer Aceptar", "back",
-                        "select Nave 1", "tap Colmenas", "select Cantidad: 4", "tap Eliminar Introducción", "answer Aceptar", "answer Aceptar",
-                        "quit");
-                }
-                finally { api.Start(); }
-                var sync = AppRun.RunWith(properties, "answer Aceptar", "answer Aceptar", "quit");
-
-                Assert.Contains("Aviso: Introducción guardada, sincroniza cuando tengas conexión a internet.", offline);
-                Assert.Contains("Colmenas/Ha: 8.00", offline);
-                Assert.Contains("label NumeroDeColmenas: Colmenas: 10", After(offline, "answer Aceptar"));
-                Assert.Contains("Aviso: La información se sincronizó con éxito", sync);
-                var nueva = Assert.Single(api.Datos.Invernadero(13).Introducciones);
-                Assert.Equal((4, "Introducción", "Introducción junto al túnel"), (nueva.NumColmenas, nueva.Tipo, nueva.Comentario));
-                Assert.Equal(new[] { 201 }, api.Datos.Invernadero(11).Introducciones.Select(i => i.Id));
+                offline = AppRun.RunWith(properties, "tap Polinizaciones", "select Nave 3", "tap Colmenas", "tap Nueva Introducción",
+                    "date datepicker = 2026-04-20", "type cantidadtb = 3", "type comentariostb = Introducción junto al túnel",
+                    "tap Guardar", "answer Aceptar", "tap Colmenas", "select Cantidad: 3", "clear cantidadtb", "type cantidadtb = 4",
+                    "tap Guardar", "answer Aceptar", "back",
+                    "select Nave 1", "tap Colmenas", "select Cantidad: 4", "tap Eliminar Introducción", "answer Aceptar", "answer Aceptar",
+                    "quit");
             }
-            finally { File.Delete(properties); }
+            finally { api.Start(); }
+            var sync = AppRun.RunWith(properties, "answer Aceptar", "answer Aceptar", "quit");
+
+            Assert.Contains("Aviso: Introducción guardada, sincroniza cuando tengas conexión a internet.", offline);
+            Assert.Contains("Colmenas/Ha: 8.00", offline);
+            Assert.Contains("label NumeroDeColmenas: Colmenas: 10", After(offline, "answer Aceptar"));
+            Assert.Contains("Aviso: La información se sincronizó con éxito", sync);
+            var nueva = Assert.Single(api.Datos.Invernadero(13).Introducciones);
+            Assert.Equal((4, "Introducción", "Introducción junto al túnel"), (nueva.NumColmenas, nueva.Tipo, nueva.Comentario));
+            Assert.Equal(new[] { 201 }, api.Datos.Invernadero(11).Introducciones.Select(i => i.Id));
         }
     }
 }

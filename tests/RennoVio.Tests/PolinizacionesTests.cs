@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using ApiServer;
 using Xunit;
@@ -110,29 +109,25 @@ namespace RennoVio.Tests
         public void OfflineSamplingIsKeptEditedAndSentOnceOnSync()
         {
             var properties = api.PropertiesFile();
+            AppRun.RunWith(properties, Login.Append("quit").ToArray());
+            api.Stop();
+            string offline;
             try
             {
-                AppRun.RunWith(properties, Login.Append("quit").ToArray());
-                api.Stop();
-                string offline;
-                try
-                {
-                    offline = AppRun.RunWith(properties, "tap Polinizaciones", "tap Nuevo Muestreo", "pick invernaderospicker = Nave 3",
-                        "type muestraEntry = 12", "type Nivel1 = 6", "tap Guardar", "answer Aceptar",
-                        "select Nave 3", "tap Polinización", "select Muestra: 12", "type Nivel3 = 2", "tap Guardar", "answer Aceptar",
-                        "tap Polinización", "quit");
-                }
-                finally { api.Start(); }
-                var sync = AppRun.RunWith(properties, "answer Aceptar", "answer Aceptar", "quit");
-
-                Assert.Contains("Aviso: Muestreo guardado, sincroniza cuando tengas conexión a internet.", offline);
-                Assert.Contains("Editar Muestreo (NuevoMuestreo)", After(offline, "select Muestra: 12"));
-                Assert.Contains("Total: 66% | Nivel 1: 50% | Nivel 2: 0% | Nivel 3: 16%", offline);
-                Assert.Contains("[action sheet] Hay información no sincronizada, ¿Quiere sincronizar?", sync);
-                var muestreo = Assert.Single(api.Datos.Invernadero(13).Polinizaciones);
-                Assert.Equal((12, 6, 2, 66.0), (muestreo.Muestreo, muestreo.Nivel1, muestreo.Nivel3, muestreo.Porcentaje));
+                offline = AppRun.RunWith(properties, "tap Polinizaciones", "tap Nuevo Muestreo", "pick invernaderospicker = Nave 3",
+                    "type muestraEntry = 12", "type Nivel1 = 6", "tap Guardar", "answer Aceptar",
+                    "select Nave 3", "tap Polinización", "select Muestra: 12", "type Nivel3 = 2", "tap Guardar", "answer Aceptar",
+                    "tap Polinización", "quit");
             }
-            finally { File.Delete(properties); }
+            finally { api.Start(); }
+            var sync = AppRun.RunWith(properties, "answer Aceptar", "answer Aceptar", "quit");
+
+            Assert.Contains("Aviso: Muestreo guardado, sincroniza cuando tengas conexión a internet.", offline);
+            Assert.Contains("Editar Muestreo (NuevoMuestreo)", After(offline, "select Muestra: 12"));
+            Assert.Contains("Total: 66% | Nivel 1: 50% | Nivel 2: 0% | Nivel 3: 16%", offline);
+            Assert.Contains("[action sheet] Hay información no sincronizada, ¿Quiere sincronizar?", sync);
+            var muestreo = Assert.Single(api.Datos.Invernadero(13).Polinizaciones);
+            Assert.Equal((12, 6, 2, 66.0), (muestreo.Muestreo, muestreo.Nivel1, muestreo.Nivel3, muestreo.Porcentaje));
         }
     }
 }
