@@ -21,14 +21,16 @@ namespace RennoVio.Tests
             AppRun.RunWith(props, Login("2222", "user2"));
             api.Datos.Productos.Add(new ProductoCompatible { Id = 900, Nombre_Comercial = "Kumulus DF", Ingrediente_Activo = "Azufre elemental",
                 Tipo = "Fungicida", Medida_Seguridad = "Ventilar 2 horas.", intervaloSeguridad = "12 horas" });
-            var pantalla = AppRun.RunWith(props, "tap Compatibilidad de Productos", "type barraBuscar = movento", "show",
-                "clear barraBuscar", "type barraBuscar = ABAMEC", "show", "clear barraBuscar", "tap toolbariteminternet", "show", "select Kumulus", "quit");
+            var pantalla = AppRun.RunWith(props, "tap Compatibilidad de Productos", "type barraBuscar = movento", "select Movento", "back",
+                "search barraBuscar", "show", "clear barraBuscar", "type barraBuscar = ABAMEC", "show", "clear barraBuscar",
+                "tap toolbariteminternet", "show", "select Kumulus", "back", "quit");
             Assert.Contains("list ListaProductos: 5 rows", pantalla);
-            Assert.Contains("list ListaProductos: 1 rows\n    - Movento 150 OD | Espirotetramat", Despues(pantalla, "type barraBuscar = movento"));
+            Assert.Contains("list ListaProductos: 1 rows\n    - Movento 150 OD | Espirotetramat", Despues(pantalla, "search barraBuscar"));
             Assert.Contains("list ListaProductos: 1 rows\n    - Vertimec 1.8 EC | Abamectina", Despues(pantalla, "type barraBuscar = ABAMEC"));
             Assert.Contains("list ListaProductos: 6 rows", Despues(pantalla, "tap toolbariteminternet"));
             Assert.Contains("=== < Azufre elemental (DetalleProducto) ===\n  label: Kumulus DF", pantalla);
             Assert.Contains("label: Ventilar 2 horas.\n  label: Intervalo de Seguridad\n  label: 12 horas", pantalla);
+            Assert.Contains("list ListaProductos: 6 rows", Despues(pantalla, "back"));
         }
 
         [Fact]
@@ -50,12 +52,14 @@ namespace RennoVio.Tests
         [Fact]
         public void SuperAdminAddsACatalogueProductListedAsSoonAsItsPageCloses()
         {
-            var alta = AppRun.Run(Login("1111", "admin1", "tap lbl5", "type barraBuscar = PEP", "show", "clear barraBuscar",
+            var alta = AppRun.Run(Login("1111", "admin1", "tap lbl5", "type barraBuscar = PEP", "show", "tap Nuevo Producto", "back",
+                "search barraBuscar", "show", "clear barraBuscar",
                 "tap Nuevo Producto", "tap Guardar", "answer Aceptar", "type txtProducto = Tomate", "tap Guardar", "answer Aceptar",
                 "clear txtProducto", "type txtProducto = Calabacín", "tap Guardar", "answer Aceptar", "show"));
             Assert.Contains("list ListaProductos: 1 rows\n    - Pepino | Descripción", Despues(alta, "type barraBuscar = PEP"));
             Assert.Contains("[alert] Advertencia: El nombre es obligatorio.", alta);
             Assert.Contains("[alert] Advertencia: Ha ocurrido un error, favor de intentar más tarde.", alta);
+            Assert.Contains("list ListaProductos: 1 rows\n    - Pepino | Descripción", Despues(alta, "search barraBuscar"));
             Assert.Contains("[alert] Aviso: Producto agregado exitosamente", alta);
             Assert.Single(api.Datos.Catalogo, p => p.Nombre == "Calabacín");
             var lista = Despues(alta, "show");

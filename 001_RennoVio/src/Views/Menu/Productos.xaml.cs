@@ -39,8 +39,8 @@ namespace RennoVio.Views.Menu
 
         /// <summary>
         /// Reloads the list from the cached JSON in Application.Current.Properties on every
-        /// appearance, so results fetched online in an earlier visit are replaced by the cached
-        /// copy. Indexing throws if the "ProductosCompatibles" key is absent.
+        /// appearance; the refresh stores what it fetched there, so a refreshed list is kept on
+        /// return. Indexing throws if the "ProductosCompatibles" key is absent.
         /// </summary>
         protected override void OnAppearing()
         {
@@ -68,9 +68,6 @@ namespace RennoVio.Views.Menu
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
-            // Detaches the handler that Clicked_VerInternet adds on top of the XAML subscription;
-            // each refresh adds another copy, and this removes only one of them.
-            barraBuscar.SearchButtonPressed -= Handle_SearchButtonPressed;
             ToolbarItems.Remove(quitarfiltroitem);
             ToolbarItems.Remove(verinternetitem);
             ListaProductos.IsVisible = true;
@@ -172,10 +169,12 @@ namespace RennoVio.Views.Menu
                 {
                     productoslista = await Conexion.GetProductos();
                 }
+                if (productoslista != null)
+                {
+                    Application.Current.Properties["ProductosCompatibles"] = JsonConvert.SerializeObject(productoslista);
+                    await Application.Current.SavePropertiesAsync();
+                }
 
-                // Runs in addition to the SearchButtonPressed handler wired in XAML, so once this
-                // line has run, one search press filters more than once.
-                barraBuscar.SearchButtonPressed += Handle_SearchButtonPressed;
                 ListaProductos.ItemsSource = productoslista;
                 barraBuscar.Text = "";
                 barraBuscar.Focus();

@@ -19,10 +19,6 @@ namespace RennoVio.Views.Menu
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
-            // Only removal happens here; the XAML attribute attaches the handler once at
-            // construction, so after the first disappearance the search button no longer filters
-            // and the TextChanged handler does the work.
-            barraBuscar.SearchButtonPressed -= Handle_SearchButtonPressed;
             ListaProductos.IsVisible = true;
             lbl_nohayinfo.IsVisible = false;
         }
