@@ -80,17 +80,18 @@ namespace RennoVio.Tests
         }
 
         [Fact]
-        public void AddingWithoutConnectionIsRefused()
+        public void AddingWithoutConnectionIsRefusedAndTheWeeksStillOpen()
         {
             var props = api.PropertiesFile();
             AppRun.RunWith(props, "type PinTxt = 2222", "type PasswordTxt = user2", "tap btnLogin", "quit");
             api.Stop();
             try
             {
-                var pantalla = AppRun.RunWith(props, "tap Programa Tentativo", "tap Agregar", "quit");
+                var pantalla = AppRun.RunWith(props, "tap Programa Tentativo", "tap Agregar", "answer Aceptar", "select Semana: 52", "quit");
                 Assert.Contains("- Semana: 52 | Colmenas Programadas: 6", pantalla);
                 Assert.Contains("[alert] Advertencia: No tienes conexión a internet", pantalla);
                 Assert.DoesNotContain("(AgregarProgramaPG)", pantalla);
+                Assert.Contains("=== < Semana 52 (ProgramasVistaPG) ===", pantalla);
             }
             finally { api.Start(); }
         }

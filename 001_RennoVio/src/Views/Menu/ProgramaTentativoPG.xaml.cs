@@ -153,7 +153,7 @@ namespace RennoVio.Views.Menu
         void Handle_ItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
             // click blocks a second tap from pushing another page before navigation completes; it
-            // is cleared again only in OnAppearing or when the selection was cleared.
+            // is cleared again in OnAppearing, when the selection was cleared or after an add warning.
             if (!click)
             {
                 click = !click;
@@ -174,8 +174,6 @@ namespace RennoVio.Views.Menu
             if (!click)
             {
                 click = !click;
-                // After the first tap click stays set until the page reappears, so if a warning is
-                // shown here, further add taps are ignored until the user leaves and returns.
                 if (await Conexion.CheckInternetConnection())
                 {
                     if (agricultores[index].Invernaderos != null)
@@ -185,11 +183,13 @@ namespace RennoVio.Views.Menu
                     else
                     {
                         await DisplayAlert("Advertencia", "Debes tener por lo menos un invernadero para realizar esta acción.", "Aceptar");
+                        click = !click;
                     }
                 }
                 else
                 {
                     await DisplayAlert("Advertencia", "No tienes conexión a internet", "Aceptar");
+                    click = !click;
                 }
             }
         }
@@ -207,11 +207,13 @@ namespace RennoVio.Views.Menu
                     else
                     {
                         await DisplayAlert("Advertencia", "Debes tener por lo menos un invernadero para realizar esta acción.", "Aceptar");
+                        click = !click;
                     }
                 }
                 else
                 {
                     await DisplayAlert("Advertencia", "No tienes conexión a internet", "Aceptar");
+                    click = !click;
                 }
             }
         }
