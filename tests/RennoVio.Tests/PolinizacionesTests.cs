@@ -85,7 +85,7 @@ namespace RennoVio.Tests
                 "type Nivel1 = 3", "answer Aceptar", "tap Guardar", "answer Aceptar",
                 "type muestraEntry = 0", "answer Aceptar",
                 "type muestraEntry = 10", "type Nivel1 = 4", "type Nivel2 = 7", "answer Aceptar", "show",
-                "tap infoniveles.png", "tap Cerrar", "tap Guardar", "answer No", "answer Aceptar");
+                "tap infoniveles.png", "tap Cerrar", "tap Guardar", "back", "tap Guardar", "answer No", "answer Aceptar");
 
             // One alert for the typed level; clearing it asks nothing more.
             Assert.Single(After(t, "type Nivel1 = 3").Split("[alert]").Skip(1));
@@ -100,6 +100,7 @@ namespace RennoVio.Tests
             Assert.Contains("popup (InfoPG)", info);
             Assert.Contains("Se observan entre 1 y 3 visitas en la flor.", info);
             Assert.DoesNotContain("popup", After(t, "tap Cerrar"));
+            Assert.DoesNotContain("(PolinizacionesActualesPG)", After(t, "back"));
             Assert.Contains("Aviso: Muestreo guardado, sincroniza más tarde.", t);
             Assert.Contains("- Nave 3 | Fecha: ", After(t, "answer Aceptar"));
             Assert.Empty(api.Datos.Invernadero(13).Polinizaciones);

@@ -407,6 +407,7 @@ namespace RennoVio.Views.Menu
                                     // The action sheet was dismissed without choosing an option,
                                     // so nothing was saved and the button is enabled again.
                                     click = !click;
+                                    return;
                                 }
                             }
                             else
