@@ -34,17 +34,19 @@ namespace RennoVio.Tests
         }
 
         [Fact]
-        public void SearchWithoutConnectionShowsNoInformation()
+        public void WithoutConnectionSearchShowsNoInformationAndNewProductWarnsOnEachSave()
         {
             var props = api.PropertiesFile();
-            AppRun.RunWith(props, Login("2222", "user2"));
+            AppRun.RunWith(props, Login("1111", "admin1"));
             api.Stop();
             try
             {
-                var pantalla = AppRun.RunWith(props, "tap Compatibilidad de Productos", "type barraBuscar = m", "answer Aceptar", "show", "quit");
+                var pantalla = AppRun.RunWith(props, "tap Compatibilidad de Productos", "type barraBuscar = m", "answer Aceptar", "show", "back",
+                    "tap lbl5", "tap Nuevo Producto", "type txtProducto = Chayote", "tap Guardar", "answer Aceptar", "tap Guardar", "answer Aceptar", "quit");
                 Assert.Contains("[alert] Advertencia: No tienes conexión a internet", pantalla);
                 Assert.Contains("label lbl_nohayinfo: No hay información para mostrar", Despues(pantalla, "show"));
-                Assert.DoesNotContain("ListaProductos", Despues(pantalla, "show"));
+                Assert.DoesNotContain("ListaProductos", PolinizacionesTests.After(pantalla, "show"));
+                Assert.Equal(2, pantalla.Split("Advertencia: No tiene conexión ").Length - 1);
             }
             finally { api.Start(); }
         }
@@ -57,9 +59,9 @@ namespace RennoVio.Tests
                 "tap Nuevo Producto", "tap Guardar", "answer Aceptar", "type txtProducto = Tomate", "tap Guardar", "answer Aceptar",
                 "clear txtProducto", "type txtProducto = Calabacín", "tap Guardar", "answer Aceptar", "show"));
             Assert.Contains("list ListaProductos: 1 rows\n    - Pepino | Descripción", Despues(alta, "type barraBuscar = PEP"));
+            Assert.Contains("list ListaProductos: 1 rows\n    - Pepino | Descripción", Despues(alta, "search barraBuscar"));
             Assert.Contains("[alert] Advertencia: El nombre es obligatorio.", alta);
             Assert.Contains("[alert] Advertencia: Ha ocurrido un error, favor de intentar más tarde.", alta);
-            Assert.Contains("list ListaProductos: 1 rows\n    - Pepino | Descripción", Despues(alta, "search barraBuscar"));
             Assert.Contains("[alert] Aviso: Producto agregado exitosamente", alta);
             Assert.Single(api.Datos.Catalogo, p => p.Nombre == "Calabacín");
             var lista = Despues(alta, "show");

@@ -63,6 +63,11 @@ namespace RennoVio.Views.Menu
                     stackNuevoProducto.IsEnabled = true;
                 }
             }
+            else
+            {
+                await DisplayAlert("Advertencia", "No tiene conexión", "Aceptar");
+                stackNuevoProducto.IsEnabled = true;
+            }
         }
     }
 }
