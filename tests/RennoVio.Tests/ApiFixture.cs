@@ -4,6 +4,10 @@ using System.Net;
 using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 using ApiServer;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.Extensions.Logging;
 
 namespace RennoVio.Tests
 {
@@ -13,6 +17,7 @@ namespace RennoVio.Tests
     public sealed class ApiFixture : IDisposable
     {
         static string url;
+        WebApplication fallando;
         readonly string stateFile = Path.Combine(Directory.CreateTempSubdirectory("rennovio-api").FullName, "state.json");
 
         /// <summary>Before any test runs the app: points Conexion at the stand-in.</summary>
@@ -34,7 +39,25 @@ namespace RennoVio.Tests
         public Estado Datos => Server.Datos;
 
         /// <summary>Back online, with the data as it was when stopped.</summary>
-        public void Start() => Server = ApiServerHost.Start(url, stateFile);
+        public void Start()
+        {
+            fallando?.StopAsync().GetAwaiter().GetResult();
+            fallando = null;
+            Server = ApiServerHost.Start(url, stateFile);
+        }
+
+        /// <summary>The back end fails: it answers the connection check and refuses every other request (500).</summary>
+        public void Fail()
+        {
+            Stop();
+            var builder = WebApplication.CreateSlimBuilder();
+            builder.Logging.ClearProviders();
+            builder.WebHost.UseUrls(url);
+            fallando = builder.Build();
+            fallando.MapGet("/checkconnection", () => "OK");
+            fallando.MapFallback(() => Results.StatusCode(500));
+            fallando.StartAsync().GetAwaiter().GetResult();
+        }
 
         /// <summary>The back end goes away: the app finds no connection.</summary>
         public void Stop() => Server.StopAsync().GetAwaiter().GetResult();

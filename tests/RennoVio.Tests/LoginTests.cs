@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using Xunit;
 
@@ -63,6 +64,9 @@ namespace RennoVio.Tests
             var restart = AppRun.RunWith(properties, "quit");
             Assert.Contains("titleMenu: Agrícola Los Álamos", restart);
             Assert.DoesNotContain("(LoginPage)", restart);
+            // The password is not kept on the device.
+            Assert.DoesNotContain("montaña3", File.ReadAllText(properties));
+            Assert.DoesNotContain("monta\\u00f1a3", File.ReadAllText(properties));
         }
     }
 }

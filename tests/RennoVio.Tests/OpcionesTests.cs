@@ -97,6 +97,27 @@ namespace RennoVio.Tests
         }
 
         [Fact]
+        public void GreenhouseChangesTheBackEndRefusesAreReportedAsErrors()
+        {
+            var properties = api.PropertiesFile();
+            AppRun.RunWith(properties, Admin.Append("quit").ToArray());
+            api.Fail();
+            string screen;
+            try
+            {
+                screen = AppRun.RunWith(properties, Opciones, "tap Invernaderos", "tap Agregar Invernadero",
+                    "type descripciontb = Nave Oeste", "type metrostb = 800", "date datefin = 2027-03-01", "tap Agregar", "tap Terminar", "answer Aceptar", "tap closeimagen",
+                    "select Nave 1", "tap Eliminar Invernadero", "answer Aceptar", "answer Aceptar", "show", "quit");
+            }
+            finally { api.Start(); }
+
+            Assert.Contains("[alert] Advertencia: Ha ocurrido un error, intentalo más tarde.", screen);
+            Assert.DoesNotContain("El invernadero se insertó con éxito.", screen);
+            Assert.Contains("[alert] Advertencia: Ocurrió un error. Inténtalo más tarde.", screen);
+            Assert.Contains("(EditarInvernadero)", After(screen, "> show"));
+        }
+
+        [Fact]
         public void RecipientNeedsBothFieldsAndAValidMail()
         {
             var screen = Run(Opciones, "tap Lista de Correos", "tap Agregar Destinatario", "tap Agregar", "answer Aceptar",

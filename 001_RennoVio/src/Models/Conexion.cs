@@ -15,7 +15,7 @@ namespace RennoVio.Models
     public static class Conexion
     {
         static HttpClient client = new HttpClient();
-        static Uri urlbase = new Uri(Environment.GetEnvironmentVariable("RENNOVIO_API_URL") ?? "http://api.raldarix.example/");
+        static Uri urlbase = new Uri(Environment.GetEnvironmentVariable("RENNOVIO_API_URL") ?? "https://api.raldarix.example/");
 
         public async static Task<bool> CheckInternetConnection()
         {
@@ -81,9 +81,11 @@ namespace RennoVio.Models
                 }
 
                 Application.Current.Properties["PIN"] = pin;
-                Application.Current.Properties["PWD"] = password;
+                // The password is not kept on the device, neither on its own nor in the stored user.
+                Application.Current.Properties.Remove("PWD");
                 Application.Current.Properties["GROWERS"] = await GetInvernaderos(productor.Id.ToString());
-                Application.Current.Properties["Productor"] = Json;
+                productor.Password = null;
+                Application.Current.Properties["Productor"] = productor.ToJson();
 
                 Application.Current.Properties["Catalogo"] = await GetCatalogo();
 
@@ -242,7 +244,8 @@ namespace RennoVio.Models
                 request.AddHeader("Id", idproductor.ToString());
                 request.AddHeader("ListInvernaderos", Jsoninvernaderos);
 
-                client.Execute(request);
+                if (!client.Execute(request).IsSuccessful)
+                    return false;
 
                 Application.Current.Properties["GROWERS"] = await GetInvernaderos(idproductor.ToString());
                 await Application.Current.SavePropertiesAsync();
@@ -266,6 +269,8 @@ namespace RennoVio.Models
             HttpResponseMessage response = await client.SendAsync(request);
             try
             {
+                if (!response.IsSuccessStatusCode)
+                    return false;
                 var content = response.Content.ReadAsStringAsync().Result;
                 Application.Current.Properties["GROWERS"] = await GetInvernaderos(idproductor.ToString());
                 await Application.Current.SavePropertiesAsync();
@@ -281,7 +286,7 @@ namespace RennoVio.Models
 
         public async static Task<bool> SincronizarInfo(long idproductor)
         {
-            if (Application.Current.Properties["ObjetoSync"] == null)
+            if (!Application.Current.Properties.ContainsKey("ObjetoSync") || Application.Current.Properties["ObjetoSync"] == null)
                 return true;
 
             HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, new Uri(urlbase + "SyncAbejorro"));
@@ -290,6 +295,8 @@ namespace RennoVio.Models
             HttpResponseMessage response = await client.SendAsync(request);
             try
             {
+                if (!response.IsSuccessStatusCode)
+                    return false;
                 var content = response.Content.ReadAsStringAsync().Result;
                 Application.Current.Properties["ObjetoSync"] = null;
                 Application.Current.Properties["GROWERS"] = await GetInvernaderos(idproductor.ToString());
@@ -307,7 +314,7 @@ namespace RennoVio.Models
 
         public async static Task<bool> SincronizarIntroducciones(long idproductor)
         {
-            if (Application.Current.Properties["IntroduccionesSync"] == null)
+            if (!Application.Current.Properties.ContainsKey("IntroduccionesSync") || Application.Current.Properties["IntroduccionesSync"] == null)
                 return true;
 
             //registros a sincronizar
@@ -351,7 +358,9 @@ namespace RennoVio.Models
                     if (!response.IsSuccessStatusCode)
                         return false;
                     var content = response.Content.ReadAsStringAsync().Result;
-
+                    // What was sent leaves the queue, so a later failure keeps only the rest pending.
+                    Application.Current.Properties["IntroduccionesSync"] = JsonConvert.SerializeObject(registros.Skip(registros.IndexOf(registro) + 1).ToList());
+                    await Application.Current.SavePropertiesAsync();
                 }
 
 
@@ -372,10 +381,11 @@ namespace RennoVio.Models
         {
             try
             {
-                HttpClient httpClient = new HttpClient();
-                var requestContent = new MultipartFormDataContent();
+                using HttpClient httpClient = new HttpClient();
+                using var requestContent = new MultipartFormDataContent();
+                using var stream = _mediaFile.GetStream();
 
-                var imageContent = new ByteArrayContent(ReadFully(_mediaFile.GetStream()));
+                var imageContent = new ByteArrayContent(ReadFully(stream));
 
                 requestContent.Add(imageContent, "File", nombreimagen);
 
