@@ -43,14 +43,17 @@ namespace RennoVio.Tests
             // Nave 2 sampled last; Nave 3 in November, a month name that sorts after "December".
             Muestreo(12, "2026-12-10", 50);
             Muestreo(13, "2026-11-20", 30);
+            // "Nave" sorts before "Nave 1" by name.
+            api.Datos.Growers.Single(g => g.Id == 10).Invernaderos.Add(new Invernadero { Id = api.Datos.NuevoId(), Descripcion = "Nave", Metros = 100 });
             var t = Run("tap Polinizaciones", "type barraBuscar = 3", "show", "clear barraBuscar",
-                "tap Ordenar", "tap Ordenar", "select Nave 2");
+                "tap Ordenar", "show", "tap Ordenar", "select Nave 2");
 
             var lista = After(t, "tap Polinizaciones");
             Assert.Contains("- Nave 2 | Fecha: December 10, 2026 | Porcentaje: 50%", lista);
             Assert.True(lista.IndexOf("Nave 2") < lista.IndexOf("Nave 1") && lista.IndexOf("Nave 1") < lista.IndexOf("- Nave 3"), lista);
-            Assert.Contains("list ListPolinizaciones: 1 rows\n    - Nave 3", After(t, "show"));
-            Assert.Contains("[toast] Ordenado por Invernadero.", t);
+            Assert.Contains("list ListPolinizaciones: 1 rows\n    - Nave 3", t.Substring(t.IndexOf("> show")));
+            var porNombre = t.Substring(t.IndexOf("[toast] Ordenado por Invernadero."));
+            Assert.True(porNombre.IndexOf("- Nave |") < porNombre.IndexOf("- Nave 1 |"), porNombre);
             Assert.Contains("[toast] Ordenado por Último Muestreo.", After(t, "tap Ordenar"));
             var nave = After(t, "select Nave 2");
             Assert.Contains("(InvernaderoPG)", nave);
@@ -104,6 +107,31 @@ namespace RennoVio.Tests
             Assert.Contains("Aviso: Muestreo guardado, sincroniza más tarde.", t);
             Assert.Contains("- Nave 3 | Fecha: ", After(t, "answer Aceptar"));
             Assert.Empty(api.Datos.Invernadero(13).Polinizaciones);
+        }
+
+        [Fact]
+        public void ASamplingTheBackEndFailsToTakeStaysOnTheFormAndThenPending()
+        {
+            var properties = api.PropertiesFile();
+            AppRun.RunWith(properties, Login.Append("quit").ToArray());
+            api.Fail();
+            string envio, sincronizacion;
+            try
+            {
+                envio = AppRun.RunWith(properties, "tap Polinizaciones", "tap Nuevo Muestreo", "pick invernaderospicker = Nave 3",
+                    "type muestraEntry = 10", "type Nivel1 = 5", "tap Guardar", "answer Sí", "answer Aceptar", "show",
+                    "tap Guardar", "answer No", "answer Aceptar", "quit");
+                sincronizacion = AppRun.RunWith(properties, "answer Aceptar", "answer Aceptar", "quit");
+            }
+            finally { api.Start(); }
+            var sync = AppRun.RunWith(properties, "answer Aceptar", "answer Aceptar", "quit");
+
+            Assert.Contains("[alert] Advertencia: Ocurrió un error. Inténtalo más tarde.", envio);
+            Assert.Contains("entry muestraEntry: \"10\"", After(envio, "show"));
+            Assert.Contains("Aviso: Muestreo guardado, sincroniza más tarde.", envio);
+            Assert.Contains("[alert] Advertencia: Ocurrión error al sincronizar", sincronizacion);
+            Assert.Contains("[alert] Aviso: La información se sincronizó con éxito", sync);
+            Assert.Equal(50.0, Assert.Single(api.Datos.Invernadero(13).Polinizaciones).Porcentaje);
         }
 
         [Fact]

@@ -69,6 +69,11 @@ namespace RennoVio.Controls
                     res = string.Compare(partsx[i], partsy[i], comparer);
                 }
             }
+            // When all of x's parts are equal, a y with more parts sorts after it.
+            if (res == 0 && partsx.Length < partsy.Length)
+            {
+                res = -1;
+            }
             return res;
         }
     }

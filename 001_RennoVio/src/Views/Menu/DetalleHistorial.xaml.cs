@@ -35,7 +35,7 @@ namespace RennoVio.Views.Menu
             productor = Productor.FromJson(Application.Current.Properties["Productor"].ToString());
 
             porcentajetb.Text = historialpolinizacion.Porcentaje.ToString();
-            comentariostb.Text = historialpolinizacion.Comentario.ToString();
+            comentariostb.Text = historialpolinizacion.Comentario;
             this.Title = historialpolinizacion.Descripcion;
             // Offline 1 and 2 mark samples still held on the device. Handle_Clicked and
             // AgregarClicked use the same test to decide whether the sample can change.
@@ -92,6 +92,13 @@ namespace RennoVio.Views.Menu
             var result = await DisplayActionSheet("¿Seguro que quieres modificar esta captura?", "Cancelar", null, "Aceptar");
             if (result == "Aceptar")
             {
+                // An empty percentage counts as 0, as when the sample is sent.
+                double porcentaje = 0;
+                if (!string.IsNullOrEmpty(porcentajetb.Text) && !double.TryParse(porcentajetb.Text, out porcentaje))
+                {
+                    await DisplayAlert("Advertencia", "El porcentaje debe ser un número.", "Aceptar");
+                    return;
+                }
                 DatosPolinizacion datopoli = new DatosPolinizacion();
                 invernaderos = Newtonsoft.Json.JsonConvert.DeserializeObject<List<GrowerAbejorros>>(Application.Current.Properties["GROWERS"].ToString());
                 // Level ids fit in Int16. Convert.ToInt16 throws for a long outside its range.
@@ -107,8 +114,10 @@ namespace RennoVio.Views.Menu
                     }
                 }
                 // The sample is already in the device queue, so its queued entry is updated in
-                // place rather than appended.
-                if (historialpolinizacion.Offline == 1 || historialpolinizacion.Offline == 2)
+                // place rather than appended. A sample that is no longer queued (or no queue at
+                // all) is queued again below.
+                if ((historialpolinizacion.Offline == 1 || historialpolinizacion.Offline == 2) && Application.Current.Properties["ObjetoSync"] != null
+                    && Newtonsoft.Json.JsonConvert.DeserializeObject<ObjectSync>(Application.Current.Properties["ObjetoSync"].ToString()).ListaPolinizaciones?.Exists(X => X.Fecha_Creacion == historialpolinizacion.Fecha_Creacion) == true)
                 {
                     if (Application.Current.Properties["ObjetoSync"] != null)
                     {
@@ -122,7 +131,7 @@ namespace RennoVio.Views.Menu
                             {
                                 objetoSync.ListaPolinizaciones[i].TipoPolinizacionId = datopoli.Id_Dato_Poli;
                                 objetoSync.ListaPolinizaciones[i].TipoPolinizacion = datopoli.Nombre_DatoPoli;
-                                objetoSync.ListaPolinizaciones[i].Porcentaje = Convert.ToDouble(porcentajetb.Text);
+                                objetoSync.ListaPolinizaciones[i].Porcentaje = porcentaje;
                                 objetoSync.ListaPolinizaciones[i].Comentario = comentariostb.Text;
                                 // Offline 2 marks a queued record that was edited on the device.
                                 objetoSync.ListaPolinizaciones[i].Offline = 2;
@@ -143,9 +152,7 @@ namespace RennoVio.Views.Menu
                             {
                                 listaHistorial[i].TipoPolinizacionId = datopoli.Id_Dato_Poli;
                                 // Level name, percentage and comment come from the queued record
-                                // just updated, which keeps history and queue identical. If no
-                                // queued record matched, polinizacion is a new empty object and
-                                // those defaults are copied.
+                                // just updated, which keeps history and queue identical.
                                 listaHistorial[i].TipoPolinizacion = polinizacion.TipoPolinizacion;
                                 listaHistorial[i].Porcentaje = polinizacion.Porcentaje;
                                 listaHistorial[i].Comentario = polinizacion.Comentario;
@@ -178,7 +185,7 @@ namespace RennoVio.Views.Menu
                         polinizacion.Revisado = false;
                         polinizacion.TipoPolinizacionId = datopoli.Id_Dato_Poli;
                         polinizacion.TipoPolinizacion = datopoli.Nombre_DatoPoli;
-                        polinizacion.Porcentaje = Convert.ToDouble(porcentajetb.Text);
+                        polinizacion.Porcentaje = porcentaje;
                         polinizacion.Comentario = comentariostb.Text;
                         // The image comes from the chosen level entry, not from the sample.
                         polinizacion.Imagen = datopoli.Img_DatoPoli;
@@ -228,7 +235,7 @@ namespace RennoVio.Views.Menu
                         polinizacion.Revisado = false;
                         polinizacion.TipoPolinizacionId = datopoli.Id_Dato_Poli;
                         polinizacion.TipoPolinizacion = datopoli.Nombre_DatoPoli;
-                        polinizacion.Porcentaje = Convert.ToDouble(porcentajetb.Text);
+                        polinizacion.Porcentaje = porcentaje;
                         polinizacion.Comentario = comentariostb.Text;
                         polinizacion.Imagen = datopoli.Img_DatoPoli;
                         polinizacion.Offline = 2;
@@ -277,7 +284,8 @@ namespace RennoVio.Views.Menu
             {
                 if (iddedatopolinizacion != 0)
                 {
-                    if (Convert.ToDouble(porcentajetb.Text) >= 0 && Convert.ToDouble(porcentajetb.Text) < 101)
+                    double porcentaje = 0;
+                    if ((string.IsNullOrEmpty(porcentajetb.Text) || double.TryParse(porcentajetb.Text, out porcentaje)) && porcentaje >= 0 && porcentaje < 101)
                     {
                         // Each failed precondition here and above returns with no message to the
                         // user.
@@ -308,9 +316,8 @@ namespace RennoVio.Views.Menu
                                 polinizacion.Revisado = false;
                                 polinizacion.TipoPolinizacionId = datoparaneviar.Id_Dato_Poli;
                                 polinizacion.TipoPolinizacion = datoparaneviar.Nombre_DatoPoli;
-                                // An empty or null percentage becomes 0, and an empty or null
-                                // comment becomes "". Both are only checked after the range test
-                                // above has parsed the text.
+                                // An empty or null percentage becomes 0, as in the range test
+                                // above, and an empty or null comment becomes "".
                                 if (porcentajetb.Text == null || porcentajetb.Text == "")
                                 {
                                     polinizacion.Porcentaje = 0;
@@ -343,7 +350,8 @@ namespace RennoVio.Views.Menu
                                 // Drops this sample's queued copy, matched by Fecha_Creacion,
                                 // before sending. If that leaves the queue empty, the key is set
                                 // to null. The null check at the top of AgregarClicked relies on
-                                // that.
+                                // that. If the send fails, the queue is put back as it was.
+                                var pendientes = Application.Current.Properties["ObjetoSync"];
                                 if (Application.Current.Properties["ObjetoSync"] != null)
                                 {
                                     var cerovar = Newtonsoft.Json.JsonConvert.DeserializeObject<ObjectSync>(Application.Current.Properties["ObjetoSync"].ToString());
@@ -383,6 +391,8 @@ namespace RennoVio.Views.Menu
                                 }
                                 else
                                 {
+                                    Application.Current.Properties["ObjetoSync"] = pendientes;
+                                    await Application.Current.SavePropertiesAsync();
                                     await DisplayAlert("Advertencia", "Ocurrió un error. Inténtalo más tarde.", "Aceptar");
                                 }
 

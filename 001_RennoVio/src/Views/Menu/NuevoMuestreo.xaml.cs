@@ -389,7 +389,11 @@ namespace RennoVio.Views.Menu
                                         await DisplayAlert("Aviso", "Su muestreo se envió con éxito.", "Aceptar");
                                     }else
                                     {
+                                        // Nothing was sent or kept, so the form stays open to send
+                                        // again or keep the sample on the device.
                                         await DisplayAlert("Advertencia", "Ocurrió un error. Inténtalo más tarde.", "Aceptar");
+                                        click = !click;
+                                        return;
                                     }
                                 }
                                 else if (answer == "No")

@@ -83,6 +83,8 @@ namespace RennoVio.Views.Menu
                 }
                 else
                 {
+                    lblInfo.IsVisible = false;
+                    ListColmenas.IsVisible = true;
                     Ordenar(agricultores[xi].Invernaderos[yi].Polinizaciones);
                     muestreos = agricultores[xi].Invernaderos[yi].NumerosDeMuestreo;
                 }
