@@ -20,7 +20,7 @@ namespace RennoVio.Tests
         public void IntroductionIsCheckedAddedEditedAndDeletedOnline()
         {
             var t = Run("tap Polinizaciones", "select Nave 3", "tap Colmenas", "tap Nueva Introducción",
-                "date datepicker = 2026-07-01", "type cantidadtb = 5", "tap Guardar", "answer Aceptar",
+                "date datepicker = 2026-07-01", "type cantidadtb = 40000", "tap Guardar", "answer Aceptar",
                 "date datepicker = 2026-03-02", "clear cantidadtb", "type cantidadtb = 0", "tap Guardar", "answer Aceptar",
                 "clear cantidadtb", "type cantidadtb = 5", "pick tipopicker = Refuerzo", "tap Guardar", "answer Aceptar",
                 "tap Colmenas", "select Cantidad: 5", "clear cantidadtb", "type cantidadtb = 8", "tap Guardar", "answer Aceptar",
@@ -65,6 +65,25 @@ namespace RennoVio.Tests
             var nueva = Assert.Single(api.Datos.Invernadero(13).Introducciones);
             Assert.Equal((4, "Introducción", "Introducción junto al túnel"), (nueva.NumColmenas, nueva.Tipo, nueva.Comentario));
             Assert.Equal(new[] { 201 }, api.Datos.Invernadero(11).Introducciones.Select(i => i.Id));
+        }
+
+        [Fact]
+        public void AnIntroductionMadeOfflineAndDeletedOnlineBeforeASyncLeavesNothingOnTheBackEnd()
+        {
+            var properties = api.PropertiesFile();
+            AppRun.RunWith(properties, Login.Append("quit").ToArray());
+            api.Stop();
+            try
+            {
+                AppRun.RunWith(properties, "tap Polinizaciones", "select Nave 3", "tap Colmenas", "tap Nueva Introducción",
+                    "date datepicker = 2026-04-20", "type cantidadtb = 3", "tap Guardar", "answer Aceptar", "quit");
+            }
+            finally { api.Start(); }
+            var borrado = AppRun.RunWith(properties, "answer Cancelar", "tap Polinizaciones", "select Nave 3", "tap Colmenas",
+                "select Cantidad: 3", "tap Eliminar Introducción", "answer Aceptar", "answer Aceptar", "quit");
+
+            Assert.Contains("Aviso: Introducción eliminada.", borrado);
+            Assert.Empty(api.Datos.Invernadero(13).Introducciones);
         }
     }
 }

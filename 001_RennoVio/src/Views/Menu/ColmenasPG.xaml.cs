@@ -65,6 +65,8 @@ namespace RennoVio.Views.Menu
                 }
                 else
                 {
+                    lblInfo.IsVisible = false;
+                    ListColmenas.IsVisible = true;
                     Ordenar(agricultores[posAgricultor].Invernaderos[posInvernadero].Introducciones);
                     ncolmenas = agricultores[posAgricultor].Invernaderos[posInvernadero].NumeroDeColmenas;
                 }

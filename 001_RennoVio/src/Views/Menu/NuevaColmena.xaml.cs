@@ -90,9 +90,8 @@ namespace RennoVio.Views.Menu
                 click = !click;
                 if (!string.IsNullOrEmpty(cantidadtb.Text))
                 {
-                    // The text must parse as an Int16 here, although it is stored as an Int32
-                    // below.
-                    if (Convert.ToInt16(cantidadtb.Text) > 0)
+                    // Text that is not a whole number asks for a quantity again.
+                    if (int.TryParse(cantidadtb.Text, out int cantidad) && cantidad > 0)
                     {
                         if (ValidarFecha(datepicker.Date))
                         {
@@ -326,6 +325,13 @@ namespace RennoVio.Views.Menu
                             // The result of the pending sync is not checked here, so the delete is
                             // attempted either way.
                             await Conexion.SyncPendiente();
+                            // An entry made offline is stored by that sync; its folio names it in
+                            // the refreshed grower list.
+                            if (idintroduccion == 0)
+                            {
+                                idintroduccion = JsonConvert.DeserializeObject<List<GrowerAbejorros>>(Application.Current.Properties["GROWERS"].ToString()).Find(X => X.Id == agricultor.Id)
+                                    ?.Invernaderos?.Find(X => X.Id == invernadero.Id)?.Introducciones?.Find(X => X.FolioIntroduccion == introduccionModel.FolioIntroduccion)?.Id ?? 0;
+                            }
                             successful = await Conexion.EliminarColmena((int)productor.Id, idintroduccion);
                         }
                         if (successful)
