@@ -39,6 +39,15 @@ namespace RennoVio.Tests
         }
 
         [Fact]
+        public void AssignedGrowersAreTickedAlsoAfterAGrowerNoLongerListed()
+        {
+            api.Datos.Usuarios.Single(u => u.Pin == "3333").IdGrowers.Insert(0, 5);
+            var pantalla = AppRun.Run(Admin.Concat(new[] { "select Ana Torres", "tap btnAsignar", "quit" }).ToArray());
+            Assert.Matches(@"- Agrícola Los Álamos \|.*\| selected_grower.png", pantalla);
+            Assert.Matches(@"- Invernaderos del Valle \|.*\| selected_grower.png", pantalla);
+        }
+
+        [Fact]
         public void ChecksBeforeSavingAUser()
         {
             var pantalla = AppRun.Run(Admin.Concat(new[] { "tap Agregar Usuario", "tap AgregarBtn", "answer Aceptar" }).Concat(Datos).Concat(new[] {

@@ -30,12 +30,18 @@ namespace RennoVio.Views.Menu
 
         async void Handle_Clicked(object sender, System.EventArgs e)
         {
-            // Whitespace-only text passes this check, and the cost fields are not checked as
-            // numbers here.
+            // Whitespace-only text passes this check; the cost fields are checked as numbers below.
             if (nombreTb.Text == "" || nombreTb.Text == null || contactoTb.Text == "" || contactoTb.Text == null || direccionTb.Text == "" || direccionTb.Text == null || telefonoTb.Text == "" || telefonoTb.Text == null ||
                 costocolmenatb.Text == "" || costocolmenatb.Text == null || costofletetb.Text == "" || costofletetb.Text == null)
             {
                 await DisplayAlert("Advertencia", "No puedes dejar ningún campo vacío.", "Aceptar");
+                return;
+            }
+            // Parsed with the current culture, as the keypad writes them.
+            decimal costoColmena, costoFlete;
+            if (!decimal.TryParse(costocolmenatb.Text, out costoColmena) || !decimal.TryParse(costofletetb.Text, out costoFlete))
+            {
+                await DisplayAlert("Advertencia", "Los costos deben ser un número.", "Aceptar");
                 return;
             }
 
@@ -46,10 +52,8 @@ namespace RennoVio.Views.Menu
             growerCli.Contacto = contactoTb.Text;
             growerCli.Direccion = direccionTb.Text;
             growerCli.Telefono = telefonoTb.Text;
-            // Convert.ToDecimal parses with the current culture and throws FormatException on
-            // non-numeric text, which the empty check does not prevent.
-            growerCli.CostoColmena = Convert.ToDecimal(costocolmenatb.Text);
-            growerCli.CostFleteColmena = Convert.ToDecimal(costofletetb.Text);
+            growerCli.CostoColmena = costoColmena;
+            growerCli.CostFleteColmena = costoFlete;
             growerCli.Invernaderos = new List<Invernadero>();
 
             string UrlImg = "";

@@ -26,6 +26,7 @@ namespace RennoVio.Views.Menu
       public AgregarInvernadero()
       {
          InitializeComponent();
+         productor = Productor.FromJson(Xamarin.Forms.Application.Current.Properties["Productor"].ToString());
       }
 
       //Constructor para agregar invernadero después de registrarse
@@ -44,6 +45,7 @@ namespace RennoVio.Views.Menu
       public AgregarInvernadero(long idgrower, long idproductor, string bandera)
       {
          InitializeComponent();
+         productor = Productor.FromJson(Xamarin.Forms.Application.Current.Properties["Productor"].ToString());
          NavigationPage.SetHasNavigationBar(this, false);
          this.idgrower = idgrower;
          this.idproductor = idproductor;
@@ -113,10 +115,17 @@ namespace RennoVio.Views.Menu
                         return;
 
                      }
+                     double metros;
+                     if (!double.TryParse(metrostb.Text, out metros))
+                     {
+                        await DisplayAlert("Advertencia", "Los metros cuadrados deben ser un número.", "Aceptar");
+                        click = !click;
+                        return;
+                     }
                      Invernadero invernadero = new Invernadero();
                      invernadero.Id = 0;
                      invernadero.Descripcion = descripciontb.Text;
-                     invernadero.Metros = Convert.ToDouble(metrostb.Text);
+                     invernadero.Metros = metros;
                      invernadero.Id_Grower = 0;
                      // Resolved by name, so two catalogue products with the same Nombre map to the
                      // first one's Id.

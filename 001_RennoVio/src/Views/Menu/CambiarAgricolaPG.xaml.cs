@@ -63,7 +63,7 @@ namespace RennoVio.Views.Menu
 
                 for (int i = 0; i < idGrowers.Count; i++)
                 {
-                    for (int j = i; j < agricultores.Count; j++)
+                    for (int j = 0; j < agricultores.Count; j++)
                     {
                         if (idGrowers[i] == (int)agricultores[j].Id)
                         {

@@ -83,12 +83,11 @@ namespace RennoVio.Views.Menu
             {
             }
 
-            // With no sampling history cached, this returns early, so ColmenasList is never filled
-            // and lbl_info2 shows even if introductions exist.
+            // With no sampling history cached, the history is empty; the introductions are still
+            // listed below.
             if (Application.Current.Properties["HistorialPolinizaciones"] == null || Application.Current.Properties["HistorialPolinizaciones"].ToString() == "" || Application.Current.Properties["HistorialPolinizaciones"].ToString() == "[]")
             {
-                lbl_info2.IsVisible = true;
-                return;
+                historialistobject = new List<HistorialPolinizacion>();
             }
             else
             {

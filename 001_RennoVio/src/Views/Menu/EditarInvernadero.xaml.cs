@@ -132,16 +132,24 @@ namespace RennoVio.Views.Menu
                         click = !click;
                         return;
                     }
+                    double metros;
+                    if (!double.TryParse(metrostb.Text, out metros))
+                    {
+                        await DisplayAlert("Advertencia", "Los metros cuadrados deben ser un número.", "Aceptar");
+                        click = !click;
+                        return;
+                    }
                     invernadero.Descripcion = descripciontb.Text;
-                    invernadero.Metros = Convert.ToDouble(metrostb.Text);
+                    invernadero.Metros = metros;
                     invernadero.Id_Prod = GetIdProducto(listaproductos, producto);
                     invernadero.Producto = producto;
                     invernadero.FechaInicio = dateinicio.Date;
                     invernadero.FechaFin = datefin.Date;
 
 
-                    // The list is a field and is never cleared, so a second save from the same
-                    // page instance sends the earlier entry again along with the new one.
+                    // The list is a field, so it is cleared first: a second save from the same page
+                    // instance sends only this greenhouse.
+                    listainvernaderos.Clear();
                     listainvernaderos.Add(invernadero);
 
                     string jsoninvernadero = JsonConvert.SerializeObject(listainvernaderos);

@@ -57,7 +57,7 @@ namespace RennoVio.Views.Menu
             click = false;
 
             semanasobjeto = await Conexion.GetSemanas();
-            semanapicker.ItemsSource = semanasobjeto.ListaSemanasString;
+            semanapicker.ItemsSource = semanasobjeto?.ListaSemanasString;
             semanapicker.SelectedIndex = 0;
 
             if (editar)
@@ -76,7 +76,12 @@ namespace RennoVio.Views.Menu
                 {
                     int.TryParse(cantidadtb.Text, out var cantidad);
 
-                    if (cantidad > 0)
+                    if (semanapicker.SelectedItem == null)
+                    {
+                        await DisplayAlert("Advertencia", "Elige la fecha de entrega.", "Aceptar");
+                        click = !click;
+                    }
+                    else if (cantidad > 0)
                     {
                         var Intro = new IntroduccionModel();
                         Intro.Id = editar ? pedido.Id : 0;

@@ -22,6 +22,7 @@ namespace RennoVio.Views.Menu
             // Throws KeyNotFoundException if no "Productor" entry was stored in the application
             // properties before this page is built.
             productor = Productor.FromJson(Application.Current.Properties["Productor"].ToString());
+            agricultor = Newtonsoft.Json.JsonConvert.DeserializeObject<GrowerAbejorros>(Application.Current.Properties["GROWER"].ToString());
         }
 
         protected override async void OnAppearing()
@@ -29,9 +30,9 @@ namespace RennoVio.Views.Menu
             base.OnAppearing();
 
             semanasobjeto = await Conexion.GetSemanas();
-            semanapicker.ItemsSource = semanasobjeto.ListaSemanasString;
+            semanapicker.ItemsSource = semanasobjeto?.ListaSemanasString;
             // Index 0 preselects the first week, so SelectedItem is set before the button can use
-            // it unless the list is empty.
+            // it unless the list is empty or could not be loaded.
             semanapicker.SelectedIndex = 0;
         }
 
@@ -45,7 +46,11 @@ namespace RennoVio.Views.Menu
                 // to the "at least one hive" warning.
                 int.TryParse(cantidadtb.Text, out var cantidad);
 
-                if (cantidad > 0)
+                if (semanapicker.SelectedItem == null)
+                {
+                    await DisplayAlert("Advertencia", "Elige la fecha de entrega.", "Aceptar");
+                }
+                else if (cantidad > 0)
                 {
                     var Intro = new IntroduccionModel();
                     Intro.Id = 0;
@@ -61,8 +66,7 @@ namespace RennoVio.Views.Menu
                     }
                     else
                     {
-                        // agricultor is only ever the default-constructed instance on this screen,
-                        // so admins send its Id as is.
+                        // Admins send the selected grower's Id.
                         Intro.IdGrower = (int)agricultor.Id;
                     }
 
