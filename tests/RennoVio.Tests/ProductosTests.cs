@@ -34,18 +34,17 @@ namespace RennoVio.Tests
         }
 
         [Fact]
-        public void WithoutConnectionSearchShowsNoInformationAndNewProductWarnsOnEachSave()
+        public void WithoutConnectionSearchFiltersTheStoredListAndNewProductWarnsOnEachSave()
         {
             var props = api.PropertiesFile();
             AppRun.RunWith(props, Login("1111", "admin1"));
             api.Stop();
             try
             {
-                var pantalla = AppRun.RunWith(props, "tap Compatibilidad de Productos", "type barraBuscar = m", "answer Aceptar", "show", "back",
+                var pantalla = AppRun.RunWith(props, "tap Compatibilidad de Productos", "type barraBuscar = movento", "show", "back",
                     "tap lbl5", "tap Nuevo Producto", "type txtProducto = Chayote", "tap Guardar", "answer Aceptar", "tap Guardar", "answer Aceptar", "quit");
-                Assert.Contains("[alert] Advertencia: No tienes conexión a internet", pantalla);
-                Assert.Contains("label lbl_nohayinfo: No hay información para mostrar", Despues(pantalla, "show"));
-                Assert.DoesNotContain("ListaProductos", PolinizacionesTests.After(pantalla, "show"));
+                Assert.DoesNotContain("No tienes conexión a internet", pantalla);
+                Assert.Contains("list ListaProductos: 1 rows\n    - Movento 150 OD | Espirotetramat", PolinizacionesTests.After(pantalla, "show"));
                 Assert.Equal(2, pantalla.Split("Advertencia: No tiene conexión ").Length - 1);
             }
             finally { api.Start(); }

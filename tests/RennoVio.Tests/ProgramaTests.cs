@@ -33,11 +33,12 @@ namespace RennoVio.Tests
             var props = api.PropertiesFile();
             var alta = AppRun.RunWith(props, Login.Concat(new[] {
                 "tap Agregar", "tap Guardar", "answer Aceptar", "type cantidadtb = 0", "tap Guardar", "answer Aceptar",
+                "clear cantidadtb", "type cantidadtb = 99999999999", "tap Guardar", "answer Aceptar",
                 "clear cantidadtb", "type cantidadtb = 5", "pick invernaderospicker = Nave 2", "type comentariostb = Envío temprano",
                 "tap Guardar", "answer Aceptar",
                 "tap Ordenar", "show", "tap Ordenar", "show", "quit" }).ToArray());
             Assert.Contains("[alert] Advertencia: No puedes dejar campos vacíos.", alta);
-            Assert.Contains("[alert] Advertencia: La cantidad debe ser mayor que cero.", alta);
+            Assert.Equal(2, Regex.Matches(alta, "La cantidad debe ser mayor que cero.").Count);
             Assert.Contains("[alert] Aviso: Su programa se envió con éxito.", alta);
             var plan = Assert.Single(Planes(12));
             Assert.Equal((5, "Envío temprano"), (plan.NumColmenas, plan.Comentario));

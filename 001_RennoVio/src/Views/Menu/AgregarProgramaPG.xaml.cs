@@ -144,7 +144,7 @@ namespace RennoVio.Views.Menu
                 {
                     if (!string.IsNullOrEmpty(cantidadtb.Text))
                     {
-                        if (Convert.ToInt32(cantidadtb.Text) > 0)
+                        if (int.TryParse(cantidadtb.Text, out int cantidad) && cantidad > 0)
                         {
                             int index = GetIndexSemana(semanapicker.SelectedItem.ToString());
                             // In edit mode this first check is skipped; the duplicate check runs

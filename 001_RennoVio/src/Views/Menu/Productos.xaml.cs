@@ -89,7 +89,7 @@ namespace RennoVio.Views.Menu
                 // Matching ignores case on both fields; a product whose NombreComercial or
                 // IngredienteActivo is null throws here. Example: "gli" matches "Glifosato".
                 ListaProductos.ItemsSource =
-                this.productoslista.Where
+                this.productoslista?.Where
                 (
                     productoslista => productoslista.NombreComercial.ToLower().Contains
                     (
@@ -100,43 +100,19 @@ namespace RennoVio.Views.Menu
             ListaProductos.EndRefresh();
         }
         
-        async void Handle_SearchButtonPressed(object sender, EventArgs e)
+        void Handle_SearchButtonPressed(object sender, EventArgs e)
         {
-            var conexion = await Conexion.CheckInternetConnection();
-
-            if (conexion == true)
-            {
-                FilterNames(barraBuscar.Text);
-                ListaProductos.IsVisible = true;
-                lbl_nohayinfo.IsVisible = false;
-            }
-            else
-            {
-                await DisplayAlert("Advertencia", "No tienes conexión a internet", "Aceptar");
-                ListaProductos.IsVisible = false;
-                lbl_nohayinfo.IsVisible = true;
-            }
+            FilterNames(barraBuscar.Text);
+            ListaProductos.IsVisible = true;
+            lbl_nohayinfo.IsVisible = false;
         }
 
-        async void Handle_TextChanged(object sender, TextChangedEventArgs e)
+        void Handle_TextChanged(object sender, TextChangedEventArgs e)
         {
-            // The filter itself runs offline on the loaded list; this connection check only
-            // decides whether the list or the empty label is shown.
-            var conexion = await Conexion.CheckInternetConnection();
-
-            if (conexion == true)
-            {
-                FilterNames(barraBuscar.Text);
-                ListaProductos.IsVisible = true;
-                lbl_nohayinfo.IsVisible = false;
-            }
-            else
-            {
-                await DisplayAlert("Advertencia", "No tienes conexión a internet", "Aceptar");
-                ListaProductos.IsVisible = false;
-                lbl_nohayinfo.IsVisible = true;
-            }
-
+            // The filter runs on the loaded list, so searching works offline too.
+            FilterNames(barraBuscar.Text);
+            ListaProductos.IsVisible = true;
+            lbl_nohayinfo.IsVisible = false;
         }
 
         async void Handle_ItemTapped(object sender, ItemTappedEventArgs e)

@@ -105,7 +105,7 @@ namespace RennoVio.Views.Menu
             if (string.IsNullOrWhiteSpace(filter))
                 ListaProductos.ItemsSource = this.productoslista;
             else
-                ListaProductos.ItemsSource = this.productoslista.Where (productoslista => productoslista.Nombre.ToLower().Contains(filter.ToLower()));
+                ListaProductos.ItemsSource = this.productoslista?.Where (productoslista => productoslista.Nombre.ToLower().Contains(filter.ToLower()));
             ListaProductos.EndRefresh();
         }
 

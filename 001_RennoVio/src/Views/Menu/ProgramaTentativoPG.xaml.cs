@@ -267,8 +267,8 @@ namespace RennoVio.Views.Menu
             lbl_nohayinfo.IsVisible = false;
         }
         /// <summary>
-        /// Filters individual plans rather than week groups, matching greenhouse name, week number
-        /// or long date text, case-insensitively.
+        /// Filters the week groups by their plans, matching greenhouse name, week number or long
+        /// date text, case-insensitively.
         /// </summary>
         public void FilterNames(string filter)
         {
@@ -276,12 +276,12 @@ namespace RennoVio.Views.Menu
 
             if (string.IsNullOrWhiteSpace(filter))
             {
-                ListProgramas.ItemsSource = agricultores[index].Programas;
+                ListProgramas.ItemsSource = semanas;
             }
             else
             {
-                ListProgramas.ItemsSource = agricultores[index].Programas.Where(programaslista => programaslista.NombreInvernadero.ToLower().Contains(filter.ToLower()) ||
-                 programaslista.NumSemana.ToString().Contains(filter.ToLower()) || programaslista.FechaAlta.ToLongDateString().ToLower().Contains(filter.ToLower()));
+                ListProgramas.ItemsSource = semanas.Where(semana => semana.Programas.Any(programaslista => programaslista.NombreInvernadero.ToLower().Contains(filter.ToLower()) ||
+                 programaslista.NumSemana.ToString().Contains(filter.ToLower()) || programaslista.FechaAlta.ToLongDateString().ToLower().Contains(filter.ToLower())));
             }
             ListProgramas.EndRefresh();
         }
