@@ -40,11 +40,11 @@ case "${1:-}" in
     server-start) server_start ;;
     server-stop) server_stop ;;
     "")
-        dotnet build stubs/ApiServer >"$DIR/build.log" 2>&1 && dotnet build 002_RennoVioDroid >>"$DIR/build.log" 2>&1 \
+        dotnet build stubs/ApiServer >"$DIR/build.log" 2>&1 && dotnet build RennoVio.Droid >>"$DIR/build.log" 2>&1 \
             || { cat "$DIR/build.log"; exit 1; }
         server_start
         trap server_stop EXIT
-        RENNOVIO_API_URL="http://127.0.0.1:$PORT/" dotnet 002_RennoVioDroid/bin/Debug/net10.0/RennoVio.Droid.dll
+        RENNOVIO_API_URL="http://127.0.0.1:$PORT/" dotnet RennoVio.Droid/bin/Debug/net10.0/RennoVio.Droid.dll
         ;;
     *) echo "usage: ./start.sh [server-start|server-stop]" >&2; exit 2 ;;
 esac

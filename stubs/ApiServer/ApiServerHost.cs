@@ -1,5 +1,5 @@
 // Stand-in for RennoVio's REST back end (the app's https://api.raldarix.example/, reached through
-// 001_RennoVio/src/Models/Conexion.cs). It serves every endpoint Conexion calls, on 127.0.0.1,
+// RennoVio/Models/Conexion.cs). It serves every endpoint Conexion calls, on 127.0.0.1,
 // as the README's "Back end" section describes: payloads arrive in request headers, every write changes the
 // data kept in a state file (first seeded from seed.json beside this program), and e-mail is
 // written to the output instead of being sent.

@@ -1,5 +1,5 @@
 // Stand-in for RennoVio's REST back end: the records it keeps, shaped as the app's JSON
-// (001_RennoVio/src/Models) expects them. The whole state is one object saved to a file.
+// (RennoVio/Models) expects them. The whole state is one object saved to a file.
 using System.Globalization;
 
 namespace ApiServer
