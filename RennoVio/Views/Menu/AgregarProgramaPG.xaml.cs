@@ -238,8 +238,8 @@ namespace RennoVio.Views.Menu
                 if (invernaderospicker.SelectedItem.ToString() != "Opcional")
                 {
                     int indexinv = agricultor.Invernaderos.FindIndex(X => X.Descripcion == invernaderospicker.SelectedItem.ToString());
-                    int propro = agricultor.Programas.FindIndex(X => X.IdInv == agricultor.Invernaderos[indexinv].Id && X.NumSemana == semanasobjeto.SemanasMostrar[index].Numero);
-                    if (propro != -1)
+                    int indexprograma = agricultor.Programas.FindIndex(X => X.IdInv == agricultor.Invernaderos[indexinv].Id && X.NumSemana == semanasobjeto.SemanasMostrar[index].Numero);
+                    if (indexprograma != -1)
                     {
                         return true;
                     }

@@ -146,10 +146,10 @@ namespace RennoVio.Views.Menu
             if (!click)
             {
                 click = !click;
-                var noConexion = await Conexion.CheckInternetConnection();
+                var hayconexion = await Conexion.CheckInternetConnection();
                 // Saving continues only when this call returns true, that is, when a connection is
                 // available.
-                if (noConexion)
+                if (hayconexion)
                 {
                     if (!NullEmpty(enombre.Text))
                     {
@@ -280,10 +280,10 @@ namespace RennoVio.Views.Menu
                 if (resp == "Aceptar")
                 {
 
-                    var noConexion = await Conexion.CheckInternetConnection();
+                    var hayconexion = await Conexion.CheckInternetConnection();
                     // Deletion continues only when this call returns true, that is, when a
                     // connection is available.
-                    if (noConexion)
+                    if (hayconexion)
                     {
                         int idProductor = Convert.ToInt32(Usuario.Id);
                         var respuesta = false;

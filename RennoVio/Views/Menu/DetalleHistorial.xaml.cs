@@ -8,7 +8,7 @@ namespace RennoVio.Views.Menu
     public partial class DetalleHistorial : ContentPage
     {
         HistorialPolinizacion historialpolinizacion = new HistorialPolinizacion();
-        List<GrowerAbejorros> invernaderos = new List<GrowerAbejorros>();
+        List<GrowerAbejorros> agricultores = new List<GrowerAbejorros>();
         Productor productor = new Productor();
         /// <summary>
         /// Starts at 1 so the level matches "Nivel 1", the first picker item, until a sample or a
@@ -100,7 +100,7 @@ namespace RennoVio.Views.Menu
                     return;
                 }
                 DatosPolinizacion datopoli = new DatosPolinizacion();
-                invernaderos = Newtonsoft.Json.JsonConvert.DeserializeObject<List<GrowerAbejorros>>(Application.Current.Properties["GROWERS"].ToString());
+                agricultores = Newtonsoft.Json.JsonConvert.DeserializeObject<List<GrowerAbejorros>>(Application.Current.Properties["GROWERS"].ToString());
                 // Level ids fit in Int16. Convert.ToInt16 throws for a long outside its range.
                 int dato = Convert.ToInt16(iddedatopolinizacion);
                 // Picks the level entry whose Id_Dato_Poli equals the chosen id. If none matches,
@@ -293,7 +293,7 @@ namespace RennoVio.Views.Menu
                         if (checkConexion)
                         {
 
-                            DatosPolinizacion datoparaneviar = new DatosPolinizacion();
+                            DatosPolinizacion datoparaenviar = new DatosPolinizacion();
                             var result = await DisplayActionSheet("¿Estás seguro que quieres enviar este muestreo?", "Cancelar", null, "Aceptar");
                             if (result == "Aceptar")
                             {
@@ -303,7 +303,7 @@ namespace RennoVio.Views.Menu
                                 {
                                     if (historialpolinizacion.Listadatospolinizacion[i].Id_Dato_Poli == iddedatopolinizacion)
                                     {
-                                        datoparaneviar = historialpolinizacion.Listadatospolinizacion[i];
+                                        datoparaenviar = historialpolinizacion.Listadatospolinizacion[i];
                                         break;
                                     }
                                 }
@@ -314,8 +314,8 @@ namespace RennoVio.Views.Menu
                                 polinizacion.Fecha_Creacion = historialpolinizacion.Fecha_Creacion;
                                 polinizacion.Folio_Polinizacion = historialpolinizacion.Folio_Polinizacion;
                                 polinizacion.Revisado = false;
-                                polinizacion.TipoPolinizacionId = datoparaneviar.Id_Dato_Poli;
-                                polinizacion.TipoPolinizacion = datoparaneviar.Nombre_DatoPoli;
+                                polinizacion.TipoPolinizacionId = datoparaenviar.Id_Dato_Poli;
+                                polinizacion.TipoPolinizacion = datoparaenviar.Nombre_DatoPoli;
                                 // An empty or null percentage becomes 0, as in the range test
                                 // above, and an empty or null comment becomes "".
                                 if (porcentajetb.Text == null || porcentajetb.Text == "")
@@ -336,7 +336,7 @@ namespace RennoVio.Views.Menu
 
                                     polinizacion.Comentario = comentariostb.Text;
                                 }
-                                polinizacion.Imagen = datoparaneviar.Img_DatoPoli;
+                                polinizacion.Imagen = datoparaenviar.Img_DatoPoli;
 
 
 
@@ -354,27 +354,27 @@ namespace RennoVio.Views.Menu
                                 var pendientes = Application.Current.Properties["ObjetoSync"];
                                 if (Application.Current.Properties["ObjetoSync"] != null)
                                 {
-                                    var cerovar = Newtonsoft.Json.JsonConvert.DeserializeObject<ObjectSync>(Application.Current.Properties["ObjetoSync"].ToString());
-                                    if (cerovar.ListaPolinizaciones != null)
+                                    var pendientesSync = Newtonsoft.Json.JsonConvert.DeserializeObject<ObjectSync>(Application.Current.Properties["ObjetoSync"].ToString());
+                                    if (pendientesSync.ListaPolinizaciones != null)
                                     {
-                                        for (int i = 0; i < cerovar.ListaPolinizaciones.Count; i++)
+                                        for (int i = 0; i < pendientesSync.ListaPolinizaciones.Count; i++)
                                         {
-                                            if (polinizacion.Fecha_Creacion == cerovar.ListaPolinizaciones[i].Fecha_Creacion)
+                                            if (polinizacion.Fecha_Creacion == pendientesSync.ListaPolinizaciones[i].Fecha_Creacion)
                                             {
-                                                cerovar.ListaPolinizaciones.Remove(cerovar.ListaPolinizaciones[i]);
+                                                pendientesSync.ListaPolinizaciones.Remove(pendientesSync.ListaPolinizaciones[i]);
                                                 break;
                                             }
                                         }
                                         // A null "ObjetoSync" stands for "no pending samples". An
                                         // empty list is never stored.
-                                        if (cerovar.ListaPolinizaciones.Count == 0)
+                                        if (pendientesSync.ListaPolinizaciones.Count == 0)
                                         {
                                             Application.Current.Properties["ObjetoSync"] = null;
                                             await Application.Current.SavePropertiesAsync();
                                         }
                                         else
                                         {
-                                            Application.Current.Properties["ObjetoSync"] = Newtonsoft.Json.JsonConvert.SerializeObject(cerovar);
+                                            Application.Current.Properties["ObjetoSync"] = Newtonsoft.Json.JsonConvert.SerializeObject(pendientesSync);
                                             await Application.Current.SavePropertiesAsync();
                                         }
                                     }

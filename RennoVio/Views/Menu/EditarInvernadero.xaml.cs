@@ -71,22 +71,22 @@ namespace RennoVio.Views.Menu
             // delete button would be added each time.
             ToolbarItems.Clear();
 
-            ToolbarItem tempprodbtn = new ToolbarItem
+            ToolbarItem toolbarItem = new ToolbarItem
             {
                 Text = "Eliminar Invernadero",
                 Order = ToolbarItemOrder.Primary,
                 Priority = 1
             };
-            tempprodbtn.Clicked += Toolbar_Clicked;
+            toolbarItem.Clicked += Toolbar_Clicked;
             if (Device.RuntimePlatform == "Android")
             {
-                tempprodbtn.Icon = "trash.png";
+                toolbarItem.Icon = "trash.png";
             }
             else
             {
-                tempprodbtn.Icon = "trash2.png";
+                toolbarItem.Icon = "trash2.png";
             }
-            ToolbarItems.Add(tempprodbtn);
+            ToolbarItems.Add(toolbarItem);
         }
 
         List<string> ProductsList(List<ProductosInvernaderoModel> productos)

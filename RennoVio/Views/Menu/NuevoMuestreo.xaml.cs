@@ -64,18 +64,18 @@ namespace RennoVio.Views.Menu
                     Title = (polinizacion.Id == 0 ? "Editar Muestreo" : "Muestreo de Polinización");
 
                     n_muestra = polinizacion.Muestreo;
-                    int Mueve = polinizacion.Nivel1;
-                    int Partial = polinizacion.Nivel2;
-                    int Noenc = polinizacion.Nivel3;
+                    int valueNivel1 = polinizacion.Nivel1;
+                    int valueNivel2 = polinizacion.Nivel2;
+                    int valueNivel3 = polinizacion.Nivel3;
                     DateTime Fecha = polinizacion.Fecha_Creacion;
 
                     muestraEntry.Text = polinizacion.Muestreo.ToString();
-                    Nivel1.Text = Convert.ToString(Mueve);
-                    Nivel2.Text = Convert.ToString(Partial);
-                    Nivel3.Text = Convert.ToString(Noenc);
+                    Nivel1.Text = Convert.ToString(valueNivel1);
+                    Nivel2.Text = Convert.ToString(valueNivel2);
+                    Nivel3.Text = Convert.ToString(valueNivel3);
                     // Integer percentage, as in Guardar_Tapped. This divides by the stored sample
                     // size, which is therefore expected to be above zero.
-                    decimal porcentaje = (100 * (Mueve + Partial + Noenc)) / (n_muestra);
+                    decimal porcentaje = (100 * (valueNivel1 + valueNivel2 + valueNivel3)) / (n_muestra);
                     totalEntry.Text = porcentaje.ToString("0.##") + "%";
                     dtpFecha.Date = Fecha;
                     comentariostb.Text = polinizacion.Comentario;
@@ -330,9 +330,9 @@ namespace RennoVio.Views.Menu
                             Productor productor = new Productor();
                             productor = JsonConvert.DeserializeObject<Productor>(Application.Current.Properties["Productor"].ToString());
 
-                            int Mueve = string.IsNullOrEmpty(Nivel1.Text) ? 0 : Convert.ToInt32(Nivel1.Text);
-                            int Partial = string.IsNullOrEmpty(Nivel2.Text) ? 0 : Convert.ToInt32(Nivel2.Text);
-                            int Noenc = string.IsNullOrEmpty(Nivel3.Text) ? 0 : Convert.ToInt32(Nivel3.Text);
+                            int valueNivel1 = string.IsNullOrEmpty(Nivel1.Text) ? 0 : Convert.ToInt32(Nivel1.Text);
+                            int valueNivel2 = string.IsNullOrEmpty(Nivel2.Text) ? 0 : Convert.ToInt32(Nivel2.Text);
+                            int valueNivel3 = string.IsNullOrEmpty(Nivel3.Text) ? 0 : Convert.ToInt32(Nivel3.Text);
                             DateTime Fecha = dtpFecha.Date;
 
                             polinizacion.Id_Usr = productor.Id;
@@ -341,12 +341,12 @@ namespace RennoVio.Views.Menu
                             // is ignored.
                             polinizacion.Fecha_Creacion = (editar ? polinizacion.Fecha_Creacion : Fecha);
                             polinizacion.Muestreo = n_muestra;
-                            polinizacion.Nivel1 = Mueve;
-                            polinizacion.Nivel2 = Partial;
-                            polinizacion.Nivel3 = Noenc;
+                            polinizacion.Nivel1 = valueNivel1;
+                            polinizacion.Nivel2 = valueNivel2;
+                            polinizacion.Nivel3 = valueNivel3;
                             // This is integer arithmetic. With levels 1, 1 and 0 and a sample of
                             // 3, the result is 200 / 3 = 66, not 66.67.
-                            polinizacion.Porcentaje = (100 * (Mueve + Partial + Noenc)) / (n_muestra);
+                            polinizacion.Porcentaje = (100 * (valueNivel1 + valueNivel2 + valueNivel3)) / (n_muestra);
                             // The folio is the key used to match this record in the pending sync
                             // list and in the greenhouse list. It is assigned only once, so an
                             // edit replaces the existing entry instead of adding a new one.

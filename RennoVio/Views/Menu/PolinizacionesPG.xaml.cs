@@ -42,13 +42,13 @@ namespace RennoVio.Views.Menu
 
             if (Device.RuntimePlatform == "Android")
             {
-                var NuevoMuestreo = new ToolbarItem
+                var Toolbarnew = new ToolbarItem
                 {
                     Text = "Nuevo Muestreo",
                     IconImageSource = "add.png",
                 };
-                NuevoMuestreo.Clicked += Toolbar_Clicked;
-                ToolbarItems.Add(NuevoMuestreo);
+                Toolbarnew.Clicked += Toolbar_Clicked;
+                ToolbarItems.Add(Toolbarnew);
                 // On Android the toolbar item replaces the bottom "Nuevo Muestreo" button, so the
                 // button and its fixed 80-high row are removed; the count check keeps a second
                 // appearance from removing the star row.

@@ -51,13 +51,13 @@ namespace RennoVio.Views.Menu
             if (Xamarin.Forms.Device.RuntimePlatform == "Android")
             {
 
-                ToolbarItem toolBarPedido = new ToolbarItem
+                ToolbarItem toolBarProducto = new ToolbarItem
                 {
                     Text = "Nuevo Producto",
                     Icon = (FileImageSource) "add.png"
                 };
-                toolBarPedido.Clicked += BtnMuevoProducto_Clicked;
-                ToolbarItems.Add(toolBarPedido);
+                toolBarProducto.Clicked += BtnNuevoProducto_Clicked;
+                ToolbarItems.Add(toolBarProducto);
 
                 //Oculta la otra opcion para agregar products
                 stacknuevo.IsVisible = false;
@@ -65,7 +65,7 @@ namespace RennoVio.Views.Menu
         }
 
         // Agrega un product de Android
-        void BtnMuevoProducto_Clicked(object sender, EventArgs e)
+        void BtnNuevoProducto_Clicked(object sender, EventArgs e)
         {
             mostrarNuevoProducto();
         }

@@ -132,10 +132,10 @@ namespace RennoVio.Views.Menu
                 // create a new week the same way.
                 if (temp.Count > 0)
                 {
-                    int foo = temp.FindIndex(X => X.NumSemana == programaTentativo.NumSemana);
-                    if (foo != -1)
+                    int indexsemana = temp.FindIndex(X => X.NumSemana == programaTentativo.NumSemana);
+                    if (indexsemana != -1)
                     {
-                        temp[foo].Programas.Add(programaTentativo);
+                        temp[indexsemana].Programas.Add(programaTentativo);
                     }
                     else
                     {
@@ -226,21 +226,21 @@ namespace RennoVio.Views.Menu
             // ItemsSource is detached and reattached so the ListView re-reads the list that was
             // sorted in place.
             ListProgramas.ItemsSource = null;
-            string foo = "Ordenado por";
+            string mensaje = "Ordenado por";
             if (ordertype == 1)
             {
                 semanas.Sort((a, b) => { return a.NumSemana.CompareTo(b.NumSemana); });
-                foo += " Semana.";
+                mensaje += " Semana.";
             }
             if (ordertype == 2)
             {
                 semanas.Sort((a, b) => { return a.NumColmenas.CompareTo(b.NumColmenas); });
-                foo += " Cantidad de Colmenas.";
+                mensaje += " Cantidad de Colmenas.";
                 // Reset to 0 so the increment below brings the next tap back to the week sort.
                 ordertype = 0;
             }
             ordertype++;
-            DependencyService.Get<Controls.IMessage>().ShortAlert(foo);
+            DependencyService.Get<Controls.IMessage>().ShortAlert(mensaje);
             ListProgramas.ItemsSource = semanas;
         }
         void Buscar_TextChanged(object sender, TextChangedEventArgs e)
