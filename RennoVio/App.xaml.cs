@@ -21,7 +21,7 @@ namespace RennoVio
                     MainPage = new NavigationPage(new SplashView());
                     break;
                 case Device.iOS:
-                    bool isLoggedIn =false;;
+                    bool isLoggedIn =false;
 
                     // A missing key or a null value both count as signed out. A stored non-bool
                     // value would make the cast below throw.

@@ -112,9 +112,7 @@ namespace RennoVio.Models
 
             try
             {
-                var ObjetoSlider = response.Content.ReadAsStringAsync().Result;
-
-                return ObjetoSlider;
+                return response.Content.ReadAsStringAsync().Result;
 
             }
 
@@ -135,10 +133,7 @@ namespace RennoVio.Models
 
             try
             {
-                var ObjetoSlider = response.Content.ReadAsStringAsync().Result;
-
-
-                return ObjetoSlider;
+                return response.Content.ReadAsStringAsync().Result;
 
             }
 
@@ -482,7 +477,7 @@ namespace RennoVio.Models
             try
             {
                 List<ProductosModel> arrayProductos = new List<ProductosModel>();
-                arrayProductos = (List<ProductosModel>)JsonConvert.DeserializeObject<List<ProductosModel>>(response.Content.ReadAsStringAsync().Result);
+                arrayProductos = JsonConvert.DeserializeObject<List<ProductosModel>>(response.Content.ReadAsStringAsync().Result);
 
 
                 arrayProductos = arrayProductos.OrderBy(x => x.NombreComercial).ToList();

@@ -80,8 +80,7 @@ namespace RennoVio.Views.Menu
                 await DisplayAlert("No Permission", "No Permission", "No Permission");
                 return;
             }
-            var mediaFile = await CrossMedia.Current.PickPhotoAsync();
-            _mediaFile = mediaFile;
+            _mediaFile = await CrossMedia.Current.PickPhotoAsync();
 
             if (_mediaFile == null)
                 return;

@@ -197,9 +197,7 @@ namespace RennoVio.Views.Menu
                     {
                         // correo is non-null here because the delete toolbar item is only added
                         // when the page was opened for an existing email.
-                        int idEmail = correo.Id;
-
-                        if (await Conexion.EliminarCorreo((int)productor.Id, idEmail))
+                        if (await Conexion.EliminarCorreo((int)productor.Id, correo.Id))
                         {
                             await DisplayAlert("Aviso", "Correo eliminado.", "Aceptar");
 

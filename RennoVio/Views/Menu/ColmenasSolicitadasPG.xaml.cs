@@ -79,8 +79,7 @@ namespace RennoVio.Views.Menu
             // ItemSelected with a null item, which the null check below ignores.
             listView.SelectedItem = null;
 
-            var item = e.SelectedItem;
-            PedidosModel pedido = item as PedidosModel;
+            PedidosModel pedido = e.SelectedItem as PedidosModel;
 
             if (pedido != null)
             {

@@ -195,9 +195,7 @@ namespace RennoVio.Views.Menu
 
                         objetoSync.ListaPolinizaciones = listapolinizaciones;
 
-                        var objetoString = Newtonsoft.Json.JsonConvert.SerializeObject(objetoSync);
-
-                        Application.Current.Properties["ObjetoSync"] = objetoString;
+                        Application.Current.Properties["ObjetoSync"] = Newtonsoft.Json.JsonConvert.SerializeObject(objetoSync);
 
                         List<HistorialPolinizacion> listaHistorial = new List<HistorialPolinizacion>();
                         listaHistorial = Newtonsoft.Json.JsonConvert.DeserializeObject<List<HistorialPolinizacion>>(Application.Current.Properties["HistorialPolinizaciones"].ToString());
@@ -242,9 +240,7 @@ namespace RennoVio.Views.Menu
 
                         objetoSync.ListaPolinizaciones.Add(polinizacion);
 
-                        var objetoString = Newtonsoft.Json.JsonConvert.SerializeObject(objetoSync);
-
-                        Application.Current.Properties["ObjetoSync"] = objetoString;
+                        Application.Current.Properties["ObjetoSync"] = Newtonsoft.Json.JsonConvert.SerializeObject(objetoSync);
 
                         List<HistorialPolinizacion> listaHistorial = new List<HistorialPolinizacion>();
                         listaHistorial = Newtonsoft.Json.JsonConvert.DeserializeObject<List<HistorialPolinizacion>>(Application.Current.Properties["HistorialPolinizaciones"].ToString());
@@ -289,8 +285,7 @@ namespace RennoVio.Views.Menu
                     {
                         // Each failed precondition here and above returns with no message to the
                         // user.
-                        var checkConexion = await Conexion.CheckInternetConnection();
-                        if (checkConexion)
+                        if (await Conexion.CheckInternetConnection())
                         {
 
                             DatosPolinizacion datoparaenviar = new DatosPolinizacion();

@@ -399,8 +399,7 @@ namespace RennoVio.Views.Menu
 
         private string GetFolio()
         {
-            var folio = Guid.NewGuid().ToString().Substring(0, 6);
-            return folio;
+            return Guid.NewGuid().ToString().Substring(0, 6);
         }
 
         /// <summary>

@@ -56,8 +56,7 @@ namespace RennoVio.Views.Menu
                 // it clears only when offline or when the page appears again.
                 click = !click;
                 ((ListView)sender).SelectedItem = null;
-                var item = e.SelectedItem;
-                if (!(item is Productor p)) return;
+                if (!(e.SelectedItem is Productor p)) return;
                 if (await Conexion.CheckInternetConnection())
                 {
                     Application.Current.Properties["UsuarioNuevo"] = false;
