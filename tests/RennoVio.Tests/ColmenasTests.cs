@@ -4,7 +4,7 @@ using static RennoVio.Tests.PolinizacionesTests;
 
 namespace RennoVio.Tests
 {
-    /// <summary>Job 6, hive introductions, on grower 10's Nave 3 (5000 m2, range 2026-02-01 to
+    /// <summary>Hive introductions, on grower 10's Nave 3 (5000 m2, range 2026-02-01 to
     /// 2026-06-30, no hives) and Nave 1 (introductions 201 of 10 hives and 202 of 4).</summary>
     public class ColmenasTests : IClassFixture<ApiFixture>
     {

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace RennoVio.Tests
 {
-    /// <summary>Job 11: Opciones (greenhouses, recipients, grower switch, report, sync, log out).</summary>
+    /// <summary>Opciones (greenhouses, recipients, grower switch, report, sync, log out).</summary>
     public class OpcionesTests : IClassFixture<ApiFixture>
     {
         readonly ApiFixture api;

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace RennoVio.Tests
 {
-    /// <summary>Jobs 4 (Polinizaciones) and 5 (samplings), as the super admin on grower 10
+    /// <summary>Polinizaciones and samplings, as the super admin on grower 10
     /// (Nave 1: 12000 m2, 14 hives, last sampling 85% on 2026-12-04; Nave 2: 8000 m2, 6 hives,
     /// 80% on 2026-12-01; Nave 3: 5000 m2, nothing).</summary>
     public class PolinizacionesTests : IClassFixture<ApiFixture>
